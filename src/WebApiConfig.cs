@@ -1,6 +1,4 @@
 using CommunityBackend.Controllers;
-using CommunityBackend.Controllers.Api;
-using CommunityBackend.Controllers.Dm;
 using Newtonsoft.Json;
 using System;
 using System.Web;

@@ -1,5 +1,4 @@
 using CommunityBackend.Models;
-using CommunityBackend.Service;
 using CommunityBackend.Tool;
 using Newtonsoft.Json.Linq;
 using System;
@@ -8,7 +7,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Web;
 using System.Web.Http;
-using WxPayAPI;
 
 namespace CommunityBackend.Controllers
 {

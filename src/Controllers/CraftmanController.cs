@@ -362,7 +362,7 @@ namespace CommunityBackend.Controllers
                         throw new Exception("已过试用期，必须认证才能抢单！");
                     }
                     RepairOrder o = db.GetRepairOrder(OrderID);
-                    if (o.Status == RepairOrderStatus.ForDeal)
+                    if (o.Status == RepairOrderStatus.ForApply)
                     {
                         o.Status = RepairOrderStatus.ForConfirm; //抢单成功，变为待确定
                         db.SaveChanges();
@@ -428,7 +428,7 @@ namespace CommunityBackend.Controllers
 
                     RepairOrder o = db.GetRepairOrder(OrderID);
                     Craftman craftman = db.GetCraftman(phonenum);
-                    if (o.Status == RepairOrderStatus.ForDeal)
+                    if (o.Status == RepairOrderStatus.ForApply)
                     {
                         return new { Code = 2, Msg = "订单未分配！" };
                     }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Web.Http;
 using CommunityBackend.Models;
-using CommunityBackend.misc;
 using System.Net.Http.Headers;
 using Newtonsoft.Json;
 using System.Data.Entity;

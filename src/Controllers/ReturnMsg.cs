@@ -52,4 +52,53 @@ namespace CommunityBackend.Controllers
         public string Message;
         public Craftman Craftman;
     }
+
+    /// <summary>
+    /// 返回码和消息, 码的类型可以是 int 或 QuameRioErrType (序列化为数字)
+    /// </summary>
+    public class ReturnMsg<T1, T2>
+    {
+        public T1 Code;
+        public T2 Message;
+
+        public ReturnMsg(T1 code, T2 message)
+        {
+            Code = code;
+            Message = message;
+        }
+    }
+
+    /// <summary>
+    /// 返回码, 消息和内容(如协议内容)
+    /// </summary>
+    public class ReturnMsg<T1, T2, T3>
+    {
+        public T1 Code;
+        public T2 Message;
+        public T3 Content;
+
+        public ReturnMsg(T1 code, T2 message, T3 content)
+        {
+            Code = code;
+            Message = message;
+            Content = content;
+        }
+    }
+
+    /// <summary>
+    /// 返回码, 消息和数据
+    /// </summary>
+    public class ReturnJSon<T1, T2, T3>
+    {
+        public T1 Code;
+        public T2 Message;
+        public T3 Data;
+
+        public ReturnJSon(T1 code, T2 message, T3 data)
+        {
+            Code = code;
+            Message = message;
+            Data = data;
+        }
+    }
 }

@@ -80,9 +80,9 @@ namespace CommunityBackend.Controllers
                 using (var db = new CommunityEntities())
                 {
 
-                    // SortBySales: 1 selects ordering by sales. Count and WareTypeID are passed
+                    // SortByOrder: 1 selects ordering by sales. Count and WareTypeID are passed
                     // through unchanged, so null leaves them to GetWares.
-                    var wares = WareExtend.GetWares(db, storeid,WareTypeID:WareTypeID, SortBySales: 1, Count: Count);
+                    var wares = WareExtend.GetWares(db, storeid,WareTypeID:WareTypeID, SortByOrder: 1, Count: Count);
                     return new
                     {
                         Code = 1,
@@ -139,7 +139,7 @@ namespace CommunityBackend.Controllers
                 using (var db=new CommunityEntities()) {
                     // Only recommended wares are returned, newest first. WareTypeID and Count are
                     // passed through, and null leaves them to GetWares.
-                    var wares = WareExtend.GetWares(db, storeid, isRecommend: true, WareTypeID: WareTypeID,SortByDate:1,Count:Count);
+                    var wares = WareExtend.GetWares(db, storeid, Recommend: true, WareTypeID: WareTypeID,SortByDate:1,Count:Count);
                     return new
                     {
                         Code = 1,
@@ -169,9 +169,9 @@ namespace CommunityBackend.Controllers
                 using (var db = new CommunityEntities())
                 {
 
-                    // This is the same query as GetRecommendWares, but with isRecommend set to
+                    // This is the same query as GetRecommendWares, but with Recommend set to
                     // false.
-                    var wares = WareExtend.GetWares(db, storeid, isRecommend: false, WareTypeID: WareTypeID, SortByDate: 1, Count: Count);
+                    var wares = WareExtend.GetWares(db, storeid, Recommend: false, WareTypeID: WareTypeID, SortByDate: 1, Count: Count);
                     return new
                     {
                         Code = 1,

@@ -338,7 +338,7 @@ namespace CommunityBackend.Models
         /// 获取用户.
         /// </summary>
         public static User GetUser(this CommunityEntities content, string phonenum,
-                                   bool NeedFavMerchants = false, bool NeedFavWares = false, bool isDetach = false)
+                                   bool favourMerchants = false, bool favourWares = false, bool isDetach = false)
         {
             User user;
 
@@ -350,14 +350,14 @@ namespace CommunityBackend.Models
                 throw new Exception("用户不存在!");
             }
 
-            if (NeedFavMerchants)
+            if (favourMerchants)
             {
                 // The collections are loaded before any detach, because a detached entity can no
                 // longer be lazily or explicitly loaded.
                 content.Entry(user).Collection(u => u.FarvouriteMerchants).Load();
             }
 
-            if (NeedFavWares)
+            if (favourWares)
             {
                 content.Entry(user).Collection(u => u.FarvouriteWares).Load();
             }

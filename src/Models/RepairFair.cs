@@ -133,7 +133,7 @@ namespace CommunityBackend.Models
                         if ((DateTime.Now - ro.PostTime).Days > DayCntOfToRemove)
                         {
                             //等待状态的清除
-                            if (repairOrder.Status == RepairOrderStatus.ForOffer || repairOrder.Status == RepairOrderStatus.ForConfirm)
+                            if (repairOrder.Status == RepairOrderStatus.ForApply || repairOrder.Status == RepairOrderStatus.ForConfirm)
                             {
                                 ExitOrderWaiting(ro.RepairOrderID);
 

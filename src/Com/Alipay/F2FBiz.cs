@@ -1,8 +1,4 @@
 using Aop.Api;
-using Aop.Api.Domain;
-using Aop.Api.Request;
-using Aop.Api.Response;
-using Aop.Api.Util;
 using Newtonsoft.Json;
 using System.Web;
 

@@ -24,7 +24,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
 
         public ActionResult Index(int id=1)
         {
-            Models.Merchant CurMerchant = GetCurrentMerchant();
+            Merchant CurMerchant = GetCurrentMerchant();
             ViewBag.WareTypeID = new SelectList(db.WareTypes, "WareTypeID", "WareTypeName");
             // Newest wares first; WareID order keeps pages stable while paging 10 at a time, with
             // id as the 1-based page number.
@@ -41,7 +41,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
         /// </summary>
         public ActionResult Search(int id = 1, string kword = null, int? WareTypeID = null)
         {
-            Models.Merchant CurMerchant = GetCurrentMerchant();
+            Merchant CurMerchant = GetCurrentMerchant();
             var source = db.Wares.Include("waretype").Where(w=>w.MerchantID == CurMerchant.MerchantID);
             if (!string.IsNullOrWhiteSpace(kword))
             {
@@ -71,7 +71,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
             {
                 return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
             }
-            Models.Merchant CurMerchant = GetCurrentMerchant();
+            Merchant CurMerchant = GetCurrentMerchant();
             // Matching on both WareID and MerchantID makes another merchant's ware look missing,
             // so the reply is 404 rather than a different status.
             Ware ware = db.Wares.Include(w=>w.Merchant).Include(w=>w.waretype).Where(w=>w.WareID==id.Value && w.MerchantID == CurMerchant.MerchantID).FirstOrDefault();
@@ -137,7 +137,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
             {
                 return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
             }
-            Models.Merchant CurMerchant = GetCurrentMerchant();
+            Merchant CurMerchant = GetCurrentMerchant();
             Ware ware = db.Wares.Where(w => w.WareID == id.Value && w.MerchantID == CurMerchant.MerchantID).FirstOrDefault();
             if (ware == null)
             {
@@ -159,7 +159,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
             {
                 if (ModelState.IsValid)
                 {
-                    Models.Merchant CurMerchant = GetCurrentMerchant();
+                    Merchant CurMerchant = GetCurrentMerchant();
                     // The stored row is updated field by field, so columns outside the bound list
                     // keep their current values.
                     Ware dbWare = db.Wares.Where(w => w.WareID == ware.WareID && w.MerchantID == CurMerchant.MerchantID).FirstOrDefault();
@@ -196,7 +196,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
             {
                 return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
             }
-            Models.Merchant CurMerchant = GetCurrentMerchant();
+            Merchant CurMerchant = GetCurrentMerchant();
             Ware ware = db.Wares.Include(w => w.Merchant).Include(w => w.waretype).Where(w => w.WareID == id.Value && w.MerchantID == CurMerchant.MerchantID).FirstOrDefault();
             if (ware == null)
             {
@@ -212,7 +212,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DeleteConfirmed(int id)
         {
-            Models.Merchant CurMerchant = GetCurrentMerchant();
+            Merchant CurMerchant = GetCurrentMerchant();
             Ware ware = db.Wares.Where(w => w.WareID == id && w.MerchantID == CurMerchant.MerchantID).FirstOrDefault();
             db.Wares.Remove(ware);
             // The row is removed before its images, so a failed database delete leaves the
@@ -235,7 +235,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
         /// <summary>
         /// The merchant is found by the mobile phone claim; null if no merchant has that number.
         /// </summary>
-        private Models.Merchant GetCurrentMerchant()
+        private Merchant GetCurrentMerchant()
         {
             var query = db.Merchants.Where(m => m.phonenumber == Merphone).FirstOrDefault();
             return query;

@@ -1,0 +1,8 @@
+#!/bin/sh
+# Stops what scripts/start.sh started.
+cd "$(dirname "$0")/.."
+RUN="$(pwd)/.run"
+[ -f "$RUN/nginx.pid" ] && kill "$(cat "$RUN/nginx.pid")" 2>/dev/null
+[ -f "$RUN/fastcgi.pid" ] && kill "$(cat "$RUN/fastcgi.pid")" 2>/dev/null
+rm -f "$RUN/nginx.pid" "$RUN/fastcgi.pid"
+echo stopped
