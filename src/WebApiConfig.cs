@@ -1,4 +1,5 @@
 using CommunityBackend.Controllers;
+using CommunityBackend.Controllers.Api;
 using Newtonsoft.Json;
 using System;
 using System.Web;

@@ -167,5 +167,13 @@ namespace CommunityBackend.Properties {
                 return ((string)(this["TopAPI_AppSecret"]));
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool IosChecking {
+            get {
+                return ((bool)(this["IosChecking"]));
+            }
+        }
     }
 }
