@@ -1,6 +1,7 @@
 #!/bin/sh
 # Builds the program and starts it: mono-fastcgi-server4 on 127.0.0.1:9000 behind nginx on
-# http://127.0.0.1:8080/. Stop it with scripts/stop.sh.
+# http://127.0.0.1:8080/, and the stand-in SMS gateway on 127.0.0.1:8090 (codes land in
+# .run/sms-outbox.txt). Stop it with scripts/stop.sh.
 set -e
 cd "$(dirname "$0")/.."
 ROOT="$(pwd)"
@@ -9,6 +10,8 @@ SRC="$ROOT/src"
 mkdir -p "$RUN" "$SRC/App_Data"
 dotnet build src/CommunityBackend.csproj -nologo -v q
 sed -e "s|@SRC@|$SRC|g" -e "s|@RUN@|$RUN|g" scripts/nginx.conf > "$RUN/nginx.conf"
+python3 stubs/sms-gateway.py "$RUN/sms-outbox.txt" 8090 > "$RUN/sms-gateway.log" 2>&1 &
+echo $! > "$RUN/sms-gateway.pid"
 mono /usr/lib/mono/4.5/fastcgi-mono-server4.exe /applications=/:"$SRC"/ /socket=tcp:127.0.0.1:9000 > "$RUN/fastcgi.log" 2>&1 &
 echo $! > "$RUN/fastcgi.pid"
 nginx -c "$RUN/nginx.conf"

@@ -4,7 +4,7 @@
 cd "$(dirname "$0")/.."
 dotnet build tests/CommunityBackend.Tests.csproj -nologo -v q || exit 1
 OUT=tests/bin/Debug/net48
-rm -f "$OUT"/*.db
+
 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe "$OUT/CommunityBackend.Tests.dll" -parallel none -noshadow | tee .test-output.txt
 line=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*' .test-output.txt | tail -1)
 rm -f .test-output.txt

@@ -1,7 +1,8 @@
 // Stands in for the part of an Entity Framework 6 provider for SQL Server that System.Data.SQLite.EF6
 // 1.0.115.5 lacks when it runs on System.Data.SQLite 2.0.4 and a plain SQLite library: creating,
 // finding and deleting the database, a provider manifest (including SQL Server's time type, for
-// TimeSpan properties), and the SQL functions its generated SQL calls. Everything else is handed on
+// TimeSpan properties), the SQL functions its generated SQL calls, and one connection per context
+// for the whole of a TransactionScope. Everything else is handed on
 // to System.Data.SQLite.EF6's own provider services.
 using System;
 using System.Collections.Generic;
@@ -11,11 +12,13 @@ using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Common.CommandTrees.ExpressionBuilder;
 using System.Data.Entity.Core.Metadata.Edm;
+using System.Data.Entity.Infrastructure.Interception;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Transactions;
 using System.Xml;
 
 namespace Stubs.SQLite
@@ -42,6 +45,7 @@ namespace Stubs.SQLite
             SQLiteFunction.RegisterFunction(typeof(CharIndexFunction));
             SQLiteFunction.RegisterFunction(typeof(ReverseFunction));
             SQLiteConnection.Changed += OnConnectionChanged;
+            DbInterception.Add(new TransactionConnectionKeeper());
         }
 
         protected override string GetDbProviderManifestToken(DbConnection connection)
@@ -321,6 +325,50 @@ namespace Stubs.SQLite
                 Array.Reverse(chars);
                 return new string(chars);
             }
+        }
+
+        /// <summary>
+        /// A context that saves twice inside one TransactionScope gets its connection back from SQL
+        /// Server's pool, still in the transaction. A new SQLite connection would begin a second
+        /// transaction and wait on the first one's lock, so a connection that EF closes inside a
+        /// transaction stays open, and is closed when the transaction ends.
+        /// </summary>
+        private sealed class TransactionConnectionKeeper : IDbConnectionInterceptor
+        {
+            public void Closing(DbConnection connection, DbConnectionInterceptionContext interceptionContext)
+            {
+                Transaction transaction = Transaction.Current;
+                if (transaction == null || !(connection is SQLiteConnection) || connection.State != ConnectionState.Open)
+                {
+                    return;
+                }
+                interceptionContext.SuppressExecution();
+                transaction.TransactionCompleted += (sender, e) => connection.Close();
+            }
+
+            public void BeginningTransaction(DbConnection connection, BeginTransactionInterceptionContext interceptionContext) { }
+            public void BeganTransaction(DbConnection connection, BeginTransactionInterceptionContext interceptionContext) { }
+            public void Closed(DbConnection connection, DbConnectionInterceptionContext interceptionContext) { }
+            public void ConnectionStringGetting(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
+            public void ConnectionStringGot(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
+            public void ConnectionStringSetting(DbConnection connection, DbConnectionPropertyInterceptionContext<string> interceptionContext) { }
+            public void ConnectionStringSet(DbConnection connection, DbConnectionPropertyInterceptionContext<string> interceptionContext) { }
+            public void ConnectionTimeoutGetting(DbConnection connection, DbConnectionInterceptionContext<int> interceptionContext) { }
+            public void ConnectionTimeoutGot(DbConnection connection, DbConnectionInterceptionContext<int> interceptionContext) { }
+            public void DatabaseGetting(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
+            public void DatabaseGot(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
+            public void DataSourceGetting(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
+            public void DataSourceGot(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
+            public void Disposing(DbConnection connection, DbConnectionInterceptionContext interceptionContext) { }
+            public void Disposed(DbConnection connection, DbConnectionInterceptionContext interceptionContext) { }
+            public void EnlistingTransaction(DbConnection connection, EnlistTransactionInterceptionContext interceptionContext) { }
+            public void EnlistedTransaction(DbConnection connection, EnlistTransactionInterceptionContext interceptionContext) { }
+            public void Opening(DbConnection connection, DbConnectionInterceptionContext interceptionContext) { }
+            public void Opened(DbConnection connection, DbConnectionInterceptionContext interceptionContext) { }
+            public void ServerVersionGetting(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
+            public void ServerVersionGot(DbConnection connection, DbConnectionInterceptionContext<string> interceptionContext) { }
+            public void StateGetting(DbConnection connection, DbConnectionInterceptionContext<ConnectionState> interceptionContext) { }
+            public void StateGot(DbConnection connection, DbConnectionInterceptionContext<ConnectionState> interceptionContext) { }
         }
     }
 }

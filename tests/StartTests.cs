@@ -10,7 +10,7 @@ namespace CommunityBackend.Tests
         [Fact]
         public void CitiesRouteAnswersTheSeededCities()
         {
-            var answer = Api.Get("api/StaticData/City");
+            var answer = WebHost.Get("api/StaticData/City");
 
             Assert.Equal(1, (int)answer["Status"]);
             Assert.Equal(new[] { "北京", "上海", "深圳", "辽宁" },
@@ -20,14 +20,14 @@ namespace CommunityBackend.Tests
         [Fact]
         public void SecondStartKeepsTheDatabaseAndDoesNotSeedAgain()
         {
-            using (var db = new CommunityEntities())
+            using (var db = WebHost.Db())
             {
                 db.Database.Initialize(false);
                 db.Cities.Add(new City { CityName = "大连" });
                 db.SaveChanges();
             }
 
-            using (var db = new CommunityEntities())
+            using (var db = WebHost.Db())
             {
                 db.Database.Initialize(true);
                 Assert.Equal(5, db.Cities.Count());

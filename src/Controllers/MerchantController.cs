@@ -65,6 +65,7 @@ namespace CommunityBackend.Controllers
                     if (old != null)
                         throw QuameRioException.PhoneNumberAlreadyRegException;
                     HeadImageTool headTool = HeadImageTool.Create(HeadImageType.ForMerchant);
+                    headTool.MakeDefaultImage(phonenum);
                     entity.Merchants.Add(new Merchant()
                     {
                         phonenumber = phonenum,

@@ -179,6 +179,7 @@ namespace CommunityBackend.Tool
 
             Stream myResponseStream = HttpWResp.GetResponseStream();
             string returnStr = new StreamReader(myResponseStream, Encoding.UTF8).ReadToEnd();
+            HttpWResp.Close();
             String[] reqInfo = returnStr.Split(new char[]{',', '\n'});
             int status = int.Parse(reqInfo[1]);
             switch (status)

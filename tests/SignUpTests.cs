@@ -1,0 +1,64 @@
+using System.Collections.Specialized;
+using Xunit;
+
+namespace CommunityBackend.Tests
+{
+    /// <summary>
+    /// Identify codes by SMS, and the sign-up and login of users, craftsmen and merchants.
+    /// </summary>
+    public class SignUpTests : IClassFixture<SmsGateway>
+    {
+        readonly SmsGateway sms;
+
+        public SignUpTests(SmsGateway sms)
+        {
+            this.sms = sms;
+        }
+
+        [Fact]
+        public void IdentifyCodeIsSentBySmsAndChecked()
+        {
+            Assert.Equal(1, (int)WebHost.Get("api/Identify/13811110001")["Code"]);
+            string code = sms.LastCode("13811110001");
+
+            Assert.Equal("验证未通过!", (string)WebHost.Get("api/Identify/13811110001/" + (code == "000000" ? "111111" : "000000"))["Message"]);
+            Assert.Equal(1, (int)WebHost.Get("api/Identify/13811110001/" + code)["Code"]);
+        }
+
+        [Fact]
+        public void ResidentRegistersOnceAndLogsIn()
+        {
+            WebHost.Get("api/Identify/13811110002");
+            string code = sms.LastCode("13811110002");
+
+            Assert.Equal(1, (int)WebHost.Get("api/User/Reg/13811110002/" + code)["Code"]);
+            Assert.Equal(7, (int)WebHost.Get("api/User/Reg/13811110002/" + code)["Code"]);
+            Assert.Equal(1, (int)WebHost.Get("api/User/Login/13811110002/" + code + "/1")["Code"]);
+            Assert.Equal(".png", (string)WebHost.Get("api/User/13811110002")["User"]["HeadImgExtName"]);
+        }
+
+        [Fact]
+        public void CraftmanRegistersAndLogsInWithTheCodeOnly()
+        {
+            WebHost.Get("api/Identify/13711110003");
+            string code = sms.LastCode("13711110003");
+            string wrong = code == "000000" ? "111111" : "000000";
+
+            Assert.Equal(0, (int)WebHost.Post("api/Craftman/Reg", new NameValueCollection { { "phonenum", "13711110003" }, { "idencode", wrong } })["Code"]);
+            Assert.Equal(1, (int)WebHost.Post("api/Craftman/Reg", new NameValueCollection { { "phonenum", "13711110003" }, { "idencode", code } })["Code"]);
+            Assert.Equal(0, (int)WebHost.Get("api/Craftman/Login/13711110003/" + wrong + "/0")["Code"]);
+            Assert.Equal(1, (int)WebHost.Get("api/Craftman/Login/13711110003/" + code + "/0")["Code"]);
+            Assert.Equal("13711110003", (string)WebHost.Get("api/Craftman/13711110003")["craftman"]["nickname"]);
+        }
+
+        [Fact]
+        public void MerchantRegistersAndLogsInWithItsPassword()
+        {
+            Assert.Equal(1, (int)WebHost.Get("api/Merchant/Reg/13911110004/pw4/新店/1")["Code"]);
+            Assert.Equal(7, (int)WebHost.Get("api/Merchant/Reg/13911110004/pw4/新店/1")["Code"]);
+            Assert.Equal(0, (int)WebHost.Get("api/Merchant/Login/13911110004/pw5/0")["Code"]);
+            Assert.Equal(1, (int)WebHost.Get("api/Merchant/Login/13911110004/pw4/0")["Code"]);
+            Assert.Equal("新店", (string)WebHost.Get("api/Merchant/13911110004")["Merchant"]["nickname"]);
+        }
+    }
+}
