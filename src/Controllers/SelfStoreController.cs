@@ -45,7 +45,7 @@ namespace CommunityBackend.Controllers
                 }
                 db.SaveChanges();
                 db.ReplaceMerchantInMemory(modifyingMch);
-                return RedirectToAction("runinfo", "Home");
+                return RedirectToAction("RunInfo", "Home");
             }
             ViewBag.ServiceTypeID = new SelectList(db.ServiceTypes, "ServiceTypeID", "ServiceTypeName", merchant.ServiceTypeID);
             return View(merchant);

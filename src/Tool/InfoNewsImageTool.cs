@@ -56,5 +56,10 @@ namespace CommunityBackend.Tool
         {
             return ImagePath + "/" + n.InfoNewsID.ToString() + "." + n.ImgExtName;
         }
+
+        public static String GetURL(InfoNews n)
+        {
+            return ImageFolder + "/" + n.InfoNewsID.ToString() + "." + n.ImgExtName;
+        }
     }
 }

@@ -56,5 +56,10 @@ namespace CommunityBackend.Tool
         {
             return ImagePath + "/" + p.PreInfoID.ToString() + "." + p.ImgExtName;
         }
+
+        public static String GetURL(PreInfo p)
+        {
+            return ImageFolder + "/" + p.PreInfoID.ToString() + "." + p.ImgExtName;
+        }
     }
 }
