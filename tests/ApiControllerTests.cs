@@ -71,8 +71,12 @@ namespace CommunityBackend.Tests
         {
             var data = WebHost.Get("api/Advart/Top/2")["Data"];
 
-            Assert.Equal(new[] { 4, 3 }, data.Select(a => (int)a["AdvartID"]).ToArray());
-            Assert.Equal("/Content/Advart/4.jpg", (string)data[0]["BannerURL"]);
+            using (var db = WebHost.Db())
+            {
+                var newest = db.Advarts.OrderByDescending(a => a.AdvartID).Take(2).ToList();
+                Assert.Equal(newest.Select(a => a.AdvartID), data.Select(a => (int)a["AdvartID"]));
+                Assert.Equal("/Content/Advart/" + newest[0].AdvartID + "." + newest[0].BannerExtName, (string)data[0]["BannerURL"]);
+            }
         }
 
         [Fact]

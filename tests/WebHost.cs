@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
@@ -46,7 +47,7 @@ namespace CommunityBackend.Tests
             }
             var proxy = (Proxy)ApplicationHost.CreateApplicationHost(typeof(Proxy), "/", Root);
             // The first request starts the program, which creates and seeds the database.
-            proxy.Process("GET", "/api/StaticData/Version", null, null);
+            proxy.Process("GET", "/api/StaticData/Version", null, null, null);
             return proxy;
         }
 
@@ -67,51 +68,100 @@ namespace CommunityBackend.Tests
 
         public static JObject Get(string path)
         {
-            return JObject.Parse(host.Process("GET", "/" + path, null, null));
+            return JObject.Parse(host.Process("GET", "/" + path, null, null, null).Body);
         }
 
         public static JObject Post(string path, NameValueCollection form)
         {
-            string body = string.Join("&", form.AllKeys.Select(k => k + "=" + HttpUtility.UrlEncode(form[k])));
-            return JObject.Parse(host.Process("POST", "/" + path, "application/x-www-form-urlencoded", Encoding.UTF8.GetBytes(body)));
+            return JObject.Parse(Send("POST", path, form, null).Body);
         }
+
+        /// <summary>
+        /// One request with the cookies given; a form goes as application/x-www-form-urlencoded.
+        /// </summary>
+        public static Reply Send(string verb, string path, NameValueCollection form, string cookies)
+        {
+            byte[] body = form == null ? null : Encoding.UTF8.GetBytes(string.Join("&", form.AllKeys.Select(k => k + "=" + HttpUtility.UrlEncode(form[k]))));
+            return host.Process(verb, "/" + path, body == null ? null : "application/x-www-form-urlencoded", body, cookies);
+        }
+
+        /// <summary>
+        /// A POST of the fields and files (name to file name and bytes) as multipart/form-data.
+        /// </summary>
+        public static Reply SendMultipart(string path, NameValueCollection form, IDictionary<string, KeyValuePair<string, byte[]>> files, string cookies)
+        {
+            const string boundary = "----community-test-boundary";
+            var body = new MemoryStream();
+            Action<string> write = text => { var bytes = Encoding.UTF8.GetBytes(text); body.Write(bytes, 0, bytes.Length); };
+            foreach (string key in form)
+            {
+                write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + key + "\"\r\n\r\n" + form[key] + "\r\n");
+            }
+            foreach (var file in files)
+            {
+                write("--" + boundary + "\r\nContent-Disposition: form-data; name=\"" + file.Key + "\"; filename=\"" + file.Value.Key + "\"\r\nContent-Type: application/octet-stream\r\n\r\n");
+                body.Write(file.Value.Value, 0, file.Value.Value.Length);
+                write("\r\n");
+            }
+            write("--" + boundary + "--\r\n");
+            return host.Process("POST", "/" + path, "multipart/form-data; boundary=" + boundary, body.ToArray(), cookies);
+        }
+    }
+
+    [Serializable]
+    public class Reply
+    {
+        public int Status;
+        public string Location;
+        public List<string> SetCookies = new List<string>();
+        public string Body;
     }
 
     public class Proxy : MarshalByRefObject
     {
         public override object InitializeLifetimeService() { return null; }
 
-        public string Process(string verb, string path, string contentType, byte[] body)
+        public Reply Process(string verb, string path, string contentType, byte[] body, string cookies)
         {
             var writer = new StringWriter();
-            var request = new Request(verb, path, contentType, body, writer);
+            var request = new Request(verb, path, contentType, body, cookies, writer);
             HttpRuntime.ProcessRequest(request);
             request.Done.WaitOne(30000);
-            return writer.ToString();
+            request.Reply.Body = writer.ToString();
+            return request.Reply;
         }
 
         class Request : SimpleWorkerRequest
         {
-            readonly string verb, contentType;
+            readonly string verb, contentType, cookies;
             readonly byte[] body;
             public readonly ManualResetEvent Done = new ManualResetEvent(false);
+            public readonly Reply Reply = new Reply();
 
-            public Request(string verb, string path, string contentType, byte[] body, TextWriter output)
+            public Request(string verb, string path, string contentType, byte[] body, string cookies, TextWriter output)
                 : base(path.Split('?')[0].TrimStart('/'), path.Contains("?") ? path.Split('?')[1] : "", output)
             {
-                this.verb = verb; this.contentType = contentType; this.body = body;
+                this.verb = verb; this.contentType = contentType; this.body = body; this.cookies = cookies;
             }
 
             public override string GetHttpVerbName() { return verb; }
             public override string GetKnownRequestHeader(int index)
             {
-                if (body == null) return base.GetKnownRequestHeader(index);
-                if (index == HeaderContentType) return contentType;
-                if (index == HeaderContentLength) return body.Length.ToString();
+                if (index == HeaderCookie) return cookies;
+                if (body != null && index == HeaderContentType) return contentType;
+                if (body != null && index == HeaderContentLength) return body.Length.ToString();
                 return base.GetKnownRequestHeader(index);
             }
             public override byte[] GetPreloadedEntityBody() { return body; }
             public override bool IsEntireEntityBodyIsPreloaded() { return true; }
+            public override void SendStatus(int statusCode, string statusDescription) { Reply.Status = statusCode; }
+            public override void SendKnownResponseHeader(int index, string value) { Header(GetKnownResponseHeaderName(index), value); }
+            public override void SendUnknownResponseHeader(string name, string value) { Header(name, value); }
+            void Header(string name, string value)
+            {
+                if (name == "Location") Reply.Location = value;
+                if (name == "Set-Cookie") Reply.SetCookies.Add(value);
+            }
             public override void EndOfRequest() { base.EndOfRequest(); Done.Set(); }
         }
     }

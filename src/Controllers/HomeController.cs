@@ -17,7 +17,7 @@ namespace CommunityBackend.Controllers
             }
             else if (HttpContext.GetOwinContext().Authentication.User.HasClaim("UserType", "Merchant"))
             {
-                return RedirectToAction("Index", "Home", new { ut = "merchant" });
+                return RedirectToAction("Index", "Home", new { area = "merchant" });
             }
             ViewBag.Title = "运营主页";
             // Signed-in users who are neither estate nor merchant get the staff home page; anyone

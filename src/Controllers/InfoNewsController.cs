@@ -106,7 +106,7 @@ namespace CommunityBackend.Controllers
         // POST: /InfoNews/Edit/5
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public ActionResult Edit([Bind(Include = "InfoNewsID,Title,Content,phonenumber,PostTime,InfoTypeID,communityID")] InfoNews infoNews)
+        public ActionResult Edit([Bind(Include = "InfoNewsID,Title,Content,phonenumber,PostTime,InfoTypeID,communityID,ImgExtName")] InfoNews infoNews)
         {
             if (ModelState.IsValid)
             {

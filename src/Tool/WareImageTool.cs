@@ -75,19 +75,19 @@ namespace CommunityBackend.Tool
 
                 //轮播图片依次
                 ware.ImgExtName0 = Path.GetExtension(files[1].FileName).Substring(1);
-                files[1].SaveAs(FolderPath + "\\0." + ware.ImgExtName0);
+                files[1].SaveAs(FolderPath + "/0." + ware.ImgExtName0);
 
                 ware.ImgExtName1 = Path.GetExtension(files[2].FileName).Substring(1);
-                files[2].SaveAs(FolderPath + "\\1." + ware.ImgExtName1);
+                files[2].SaveAs(FolderPath + "/1." + ware.ImgExtName1);
 
                 ware.ImgExtName2 = Path.GetExtension(files[3].FileName).Substring(1);
-                files[3].SaveAs(FolderPath + "\\2." + ware.ImgExtName2);
+                files[3].SaveAs(FolderPath + "/2." + ware.ImgExtName2);
 
                 ware.ImgExtName3 = Path.GetExtension(files[4].FileName).Substring(1);
-                files[4].SaveAs(FolderPath + "\\3." + ware.ImgExtName3);
+                files[4].SaveAs(FolderPath + "/3." + ware.ImgExtName3);
 
                 ware.ImgExtName4 = Path.GetExtension(files[5].FileName).Substring(1);
-                files[5].SaveAs(FolderPath + "\\4." + ware.ImgExtName4);
+                files[5].SaveAs(FolderPath + "/4." + ware.ImgExtName4);
             }
         }
         private static void CheckImageFile(HttpPostedFileBase file)

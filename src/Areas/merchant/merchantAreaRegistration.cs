@@ -21,7 +21,7 @@ namespace CommunityBackend.Areas.merchant
             context.MapRoute(
                 "merchant_default",
                 "merchant/{controller}/{action}/{id}",
-                new { action = "Index", id = UrlParameter.Optional }
+                new { controller = "Home", action = "Index", id = UrlParameter.Optional }
             );
         }
     }
