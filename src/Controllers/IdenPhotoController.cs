@@ -20,7 +20,7 @@ namespace CommunityBackend.Controllers
         /// <param name="phonenum">手机号</param>
         /// <param name="HeadType">认证类型 1普通用户 2个体雇主 3小区商家</param>
         /// <returns></returns>
-        public async Task<object> Post(string phonenum, int HeadType)
+        public async Task<object> Post(string phonenum, int HeadType = 1)
         {
             HttpRequest Request = HttpContext.Current.Request;
             var photoFormats = Settings.Default.HeadImgFormats;

@@ -132,7 +132,7 @@ namespace CommunityBackend.Tool
                 return;
             foreach (var item in fileinfo)
             {
-                System.IO.File.Move(item.FullName, HeadPath + "\\" + NewPhonenum + item.Extension);
+                System.IO.File.Move(item.FullName, HeadPath + "/" + NewPhonenum + item.Extension);
             }
         }
 
