@@ -230,6 +230,7 @@ namespace CommunityBackend.Controllers
                     if (httpRequest.Files.Count == 1)
                     {
                         ro.AudioId = Guid.NewGuid();
+                        System.IO.Directory.CreateDirectory(root);
                         httpRequest.Files[0].SaveAs(root + "/" + ro.AudioId.ToString() + ".mp3");
                     }
                     db.RepairOrders.Add(ro);
@@ -276,6 +277,7 @@ namespace CommunityBackend.Controllers
                     if (httpRequest.Files.Count == 1)
                     {
                         ro.AudioId = Guid.NewGuid();
+                        System.IO.Directory.CreateDirectory(root);
                         httpRequest.Files[0].SaveAs(root + "/" + ro.AudioId.ToString() + ".mp3");
                     }
                     db.RepairOrders.Add(ro);
