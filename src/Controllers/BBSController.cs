@@ -294,6 +294,60 @@ namespace CommunityBackend.Controllers
         }
 
         [HttpGet]
+        public Object GetRecommended(int CommunityID, int Count)
+        {
+            try
+            {
+                using (CommunityEntities db = new CommunityEntities())
+                {
+                    var BBSPosts = db.BBSPosts.Where(po => po.Recommended && po.CommunityID == CommunityID).
+                    Join(db.Users,
+                       po => po.UserID,
+                       u => u.UserID,
+                       (po, u) => new
+                       {
+                           po.BBSPostID,
+                           po.BBSForumID,
+                           po.Title,
+                           po.Content,
+                           po.PostTime,
+                           po.UserID,
+                           po.IsAnonymous,
+                           po.CommunityID,
+                           po.AgreeCnt,
+                           po.LastAgreeMan,
+                           po.Recommended,
+                           po.RecommendTime,
+                           po.ReplyCnt,
+                           po.ParentID,
+                           po.Img0FileName,
+                           po.Img1FileName,
+                           po.Img2FileName,
+                           po.Img3FileName,
+                           po.Img4FileName,
+                           po.Img5FileName,
+                           po.Img6FileName,
+                           po.Img7FileName,
+                           po.Img8FileName,
+                           Postor = u.phonenumber,
+                           UserHeadExt=u.HeadImgExtName,
+                           UserName=po.IsAnonymous==false?u.nickname:"匿名"
+                       });
+                    var posts = BBSPosts.OrderByDescending(r => r.RecommendTime).Take(Count);
+                    return new { Code = 1, Info = "成功", Posts = posts.ToList() };
+                }
+            }
+            catch (QuameRioException ghe)
+            {
+                return new { Code = ghe.Code, Info = ghe.Message };
+            }
+            catch (Exception e)
+            {
+                return new { Code = 0, Info = e.Message };
+            }
+        }
+
+        [HttpGet]
         public Object GetPost(int PostID)
         {
             try

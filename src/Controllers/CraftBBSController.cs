@@ -422,6 +422,69 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
         }
 
         /// <summary>
+        /// 获取推荐帖子, 最近推荐的在前
+        /// </summary>
+        /// <param name="Count">数量</param>
+        /// <returns></returns>
+        [HttpGet]
+        public object GetRecommended(int Count)
+        {
+            try
+            {
+                using (CommunityEntities entities = new CommunityEntities())
+                {
+                    var list = entities.CraftBBSPosts.Where(u => u.Recommended).Join(
+                        entities.Craftmen, p => p.CraftmanID, u => u.CraftmanID,
+                        (p, u) => new {
+                            p.CraftBBSPostID,
+                            p.ForumID,
+
+                            p.Title,
+                            p.Content,
+                            p.PostTime,
+                            p.CraftmanID,
+                            p.IsAnonymous,
+                            p.AgreeCnt,
+                            p.LastAgreeMan,
+                            p.Recommended,
+                            p.RecommendTime,
+                            p.ReplyCnt,
+                            p.ParentID,
+
+                            p.Img0FileName,
+                            p.Img1FileName,
+                            p.Img2FileName,
+                            p.Img3FileName,
+                            p.Img4FileName,
+                            p.Img5FileName,
+                            p.Img6FileName,
+                            p.Img7FileName,
+                            p.Img8FileName,
+                            Postor = u.phonenumber,
+                            CraftmanHeadExt = u.HeadImgExtName,
+                            CraftmanName = p.IsAnonymous ? "匿名" : u.nickname
+                        })
+                        .OrderByDescending(r => r.RecommendTime)
+                        .Take(Count);
+                    return new
+                    {
+                        Code = 1,
+                        Data = "成功",
+                        List = list.ToList()
+                    };
+                }
+            }
+            catch (QuameRioException ex)
+            {
+                return new { Code = ex.Code, Data = ex.Message };
+            }
+            catch (Exception ex)
+            {
+                return new { Code = 0, Data = ex.Message };
+            }
+        }
+
+        /// <summary>
         /// 获取帖子详情
         /// </summary>
         /// <param name="PostID">帖子ID</param>

@@ -50,7 +50,7 @@ namespace CommunityBackend.Tool
             {
 
                 post.Img0FileName = "0" + System.IO.Path.GetExtension(files[0].FileName);
-                files[0].SaveAs(PostPath + "\\" + post.Img0FileName);
+                files[0].SaveAs(PostPath + "/" + post.Img0FileName);
             }
 
             if (files.Count == 1)
@@ -61,7 +61,7 @@ namespace CommunityBackend.Tool
             {
 
                 post.Img1FileName = "1" + System.IO.Path.GetExtension(files[1].FileName);
-                files[1].SaveAs(PostPath + "\\" + post.Img1FileName);
+                files[1].SaveAs(PostPath + "/" + post.Img1FileName);
             }
 
             if (files.Count == 2)
@@ -71,7 +71,7 @@ namespace CommunityBackend.Tool
             if (files[2].FileName != "")
             {
                 post.Img2FileName = "2" + System.IO.Path.GetExtension(files[2].FileName);
-                files[2].SaveAs(PostPath + "\\" + post.Img2FileName);
+                files[2].SaveAs(PostPath + "/" + post.Img2FileName);
                 
             }
 
@@ -82,7 +82,7 @@ namespace CommunityBackend.Tool
             if (files[3].FileName != "")
             {
                 post.Img3FileName = "3" + System.IO.Path.GetExtension(files[3].FileName);
-                files[3].SaveAs(PostPath + "\\" + post.Img3FileName);
+                files[3].SaveAs(PostPath + "/" + post.Img3FileName);
             }
 
             if (files.Count == 4)
@@ -92,7 +92,7 @@ namespace CommunityBackend.Tool
             if (files[4].FileName != "")
             {
                 post.Img4FileName = "4" + System.IO.Path.GetExtension(files[4].FileName);
-                files[4].SaveAs(PostPath + "\\" + post.Img4FileName);
+                files[4].SaveAs(PostPath + "/" + post.Img4FileName);
             }
 
             if (files.Count == 5)
@@ -102,7 +102,7 @@ namespace CommunityBackend.Tool
             if (files[5].FileName != "")
             {
                 post.Img5FileName = "5" + System.IO.Path.GetExtension(files[5].FileName);
-                files[5].SaveAs(PostPath + "\\" + post.Img5FileName);
+                files[5].SaveAs(PostPath + "/" + post.Img5FileName);
             }
 
             if (files.Count == 6)
@@ -112,7 +112,7 @@ namespace CommunityBackend.Tool
             if (files[6].FileName != "")
             {
                 post.Img6FileName = "6" + System.IO.Path.GetExtension(files[6].FileName);
-                files[6].SaveAs(PostPath + "\\" + post.Img6FileName);
+                files[6].SaveAs(PostPath + "/" + post.Img6FileName);
             }
 
             if (files.Count == 7)
@@ -122,7 +122,7 @@ namespace CommunityBackend.Tool
             if (files[7].FileName != "")
             {
                 post.Img7FileName = "7" + System.IO.Path.GetExtension(files[7].FileName);
-                files[7].SaveAs(PostPath + "\\" + post.Img7FileName);
+                files[7].SaveAs(PostPath + "/" + post.Img7FileName);
             }
 
             if (files.Count == 8)
@@ -132,7 +132,7 @@ namespace CommunityBackend.Tool
             if (files[8].FileName != "")
             {
                 post.Img8FileName = "8" + System.IO.Path.GetExtension(files[8].FileName);
-                files[8].SaveAs(PostPath + "\\" + post.Img8FileName);
+                files[8].SaveAs(PostPath + "/" + post.Img8FileName);
             }
             
         }
