@@ -110,9 +110,9 @@ namespace CommunityBackend.Controllers
                     // The nearby stores come from Mall.Instance(), not from the db context opened
                     // above.
                     var merchants = Mall.Instance().TakeNearMerchants(lon, lat);
-                    // Stores are ordered by Rate times RateCnt. For example, a rate of 4.5 from 10
-                    // ratings scores 45, while 5.0 from 2 ratings scores 10.
-                    merchants.Sort((x, y) => (x.Rate * x.RateCnt).CompareTo(y.Rate * y.RateCnt));
+                    // Stores are ordered by Rate times RateCnt, highest first. For example, a rate of
+                    // 4.5 from 10 ratings scores 45, while 5.0 from 2 ratings scores 10.
+                    merchants.Sort((x, y) => (y.Rate * y.RateCnt).CompareTo(x.Rate * x.RateCnt));
                     return new
                     {
                         Code = 1,
