@@ -191,22 +191,22 @@ namespace CommunityBackend.Controllers
         {
             HttpRequestBase request = ((HttpContextBase)this.Request.Properties["MS_HttpContext"]).Request;
 
-            String[] WareIDs = request.Form["WareIDs"].Split(',');
-            String[] WareCnts = request.Form["WareCnts"].Split(',');
-
-            if (WareIDs.Length != WareCnts.Length)
-            {
-                return new
-                {
-                    Status = 0,
-                    Info = "商品与数量不匹配！"
-                };
-            }
-
-            Dictionary<int, SaleOrder> WareIDsDicts = new Dictionary<int, SaleOrder>();
-
             try
             {
+                String[] WareIDs = request.Form["WareIDs"].Split(',');
+                String[] WareCnts = request.Form["WareCnts"].Split(',');
+
+                if (WareIDs.Length != WareCnts.Length)
+                {
+                    return new
+                    {
+                        Status = 0,
+                        Info = "商品与数量不匹配！"
+                    };
+                }
+
+                Dictionary<int, SaleOrder> WareIDsDicts = new Dictionary<int, SaleOrder>();
+
                 using (CommunityEntities db = new CommunityEntities())
                 {
                     User user=db.GetUser(Phonenum);
