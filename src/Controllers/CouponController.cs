@@ -106,6 +106,60 @@ namespace CommunityBackend.Controllers
             }
         }
 
+        /// <summary>
+        /// 用户领到的某类优惠券, 分页, with the CouponTicketID to use it by
+        /// </summary>
+        [HttpGet]
+        public dynamic GetCouponByUser(string phonenum, int CategoryID, int PageSize, int PageIndex)
+        {
+            try
+            {
+                using (CommunityEntities Content = new CommunityEntities())
+                {
+                    int UserID = Content.GetUser(phonenum).UserID;
+                    var q = from t in Content.CouponTickets.Where(t => t.UserID == UserID)
+                            join c in Content.Coupons on t.CouponID equals c.CouponID
+                            where c.category == (CommunityBackend.Models.CouponCategory)CategoryID
+                            join m in Content.Merchants on c.MerchantID equals m.MerchantID into JoinedCoupons
+                            from m in JoinedCoupons.DefaultIfEmpty()
+                            select new
+                            {
+                                t.CouponTicketID,
+                                t.Finished,
+                                t.UsingDate,
+                                t.GetDate,
+                                c.CouponID,
+                                c.MerchantID,
+                                c.Sum,
+                                c.UntilDate,
+                                c.category,
+                                Merchant = m == null ? null : m.phonenumber,
+                                MerchantHeadExt = m == null ? null : m.HeadImgExtName,
+                                MerchantBannerExt = m == null ? null : m.BannerImgExtName,
+                                MerchantName = m == null ? null : m.nickname,
+                                StoreName = m == null ? null : m.StoreName,
+                            };
+                    int Count = q.Count();
+                    var result = q.OrderByDescending(t => t.CouponTicketID).Skip(PageSize * (PageIndex - 1)).Take(PageSize).ToList();
+                    return new
+                    {
+                        code = 1,
+                        message = "成功",
+                        Count = Count,
+                        Coupons = result
+                    };
+                }
+            }
+            catch (Exception ex)
+            {
+                return new
+                {
+                    code = 0,
+                    message = ex.Message,
+                };
+            }
+        }
+
         [HttpGet]
         public dynamic UseCoupon(string phonenum, int CouponTicketID)
         {

@@ -124,6 +124,62 @@ namespace CommunityBackend.Controllers
 
 
 
+        /// <summary>
+        /// 用户已加入的某类会员卡, with the MemberID to quit by
+        /// </summary>
+        public object GetMemberCardsByUser(string phonenum, int Category)
+        {
+            try
+            {
+                using (var db = new CommunityEntities())
+                {
+                    int userID = db.GetUser(phonenum).UserID;
+                    var cards =
+                        (from mb in db.Members
+                         where mb.UserID == userID
+                         join m in db.MemberCards on mb.MemberCardID equals m.MemberCardID
+                         where m.category == (MemberCardCategory)Category
+                         join s in db.Merchants
+                         on m.MerchantID equals s.MerchantID
+                         into JoinedMemberCards
+                         from s in JoinedMemberCards.DefaultIfEmpty()
+                         select
+                         new
+                         {
+                             MemberID = mb.MemberID,
+                             JoinDate = mb.JoinDate,
+                             MemberCardID = m.MemberCardID,
+                             CardName = m.CardName,
+                             MerchantID = m.MerchantID,
+                             Eable = m.Eable,
+                             discount = m.discount,
+                             SpecialService = m.SpecialService,
+                             OtherService = m.OtherService,
+                             category = m.category,
+                             Merchant = s.phonenumber != null ? s.phonenumber : null,
+                             MerchantHeadExt = s.HeadImgExtName != null ? s.HeadImgExtName : null,
+                             MerchantBannerExt = s.BannerImgExtName != null ? s.BannerImgExtName : null,
+                             MerchantName = s.nickname != null ? s.nickname : null,
+                             StoreName = s.StoreName != null ? s.StoreName : null
+                         }).OrderByDescending(m => m.MemberID);
+                    return new
+                    {
+                        code = 1,
+                        data = "成功",
+                        cards = cards.ToList()
+                    };
+                }
+            }
+            catch (Exception e)
+            {
+                return new
+                {
+                    code = 0,
+                    data = e.Message
+                };
+            }
+        }
+
         public object GetMemberCard(int MemberCardID)
         {
             try
