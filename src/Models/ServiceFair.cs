@@ -81,13 +81,14 @@ namespace CommunityBackend.Models
         }
 
         /// <summary>
-        /// 商家已处理的预约单退出等待
+        /// 商家已处理的预约单退出等待; a merchant that is not open has none waiting, so nothing is removed.
         /// </summary>
         public void RemoveWaitedPreorder(string phonenum, int PreorderID)
         {
             lock (Dictlock)
             {
-                GetPreordersFromDict(phonenum).RemoveAll(po => po.PreorderID == PreorderID);
+                if (PreorderDict.ContainsKey(phonenum))
+                    PreorderDict[phonenum].RemoveAll(po => po.PreorderID == PreorderID);
             }
         }
 
