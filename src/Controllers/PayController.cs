@@ -90,6 +90,7 @@ namespace CommunityBackend.Controllers
                 WeiPay.LogUtil.WriteLog("出现异常:" + ex.Message);
 
             }
+            EndResponse();
 
 
         }
@@ -232,6 +233,7 @@ namespace CommunityBackend.Controllers
                 LogUtil.WriteLog("Notify 页面  发送异常错误：" + ex.Message);
                 ResponseResultFromWeixin("FAILED", ex.Message);
             }
+            EndResponse();
         }
 
         /// <summary>
@@ -511,6 +513,7 @@ namespace CommunityBackend.Controllers
                 LogUtil.WriteLog("Notify 页面  发送异常错误：" + ex.Message);
                 ResponseResultFromWeixin("FAILED", ex.Message);
             }
+            EndResponse();
         }
         /// <summary>
         /// 修理议价单修理费支付通知
@@ -572,6 +575,7 @@ namespace CommunityBackend.Controllers
                 LogUtil.WriteLog("出现异常:" + ex.Message);
 
             }
+            EndResponse();
         }
         /// <summary>
         /// 用户用账户内的余额支付一个销售单
@@ -731,6 +735,7 @@ namespace CommunityBackend.Controllers
                 LogUtil.WriteLog("出现异常:" + ex.Message);
 
             }
+            EndResponse();
 
 
 
@@ -868,6 +873,7 @@ namespace CommunityBackend.Controllers
                 LogUtil.WriteLog("出现异常:" + ex.Message);
 
             }
+            EndResponse();
         }
         /// <summary>
         /// 微信支付通知。这个不发json数据
@@ -948,6 +954,7 @@ namespace CommunityBackend.Controllers
                 LogUtil.WriteLog("Notify 页面  发送异常错误：" + ex.Message);
                 ResponseResultFromWeixin("FAILED", ex.Message);
             }
+            EndResponse();
         }
         [HttpPost]
         public void NotifyCraftmanRechangePaidByWX()
@@ -1025,6 +1032,7 @@ namespace CommunityBackend.Controllers
                 LogUtil.WriteLog("Notify 页面  发送异常错误：" + ex.Message);
                 ResponseResultFromWeixin("FAILED", ex.Message);
             }
+            EndResponse();
         }
         /// <summary>
         /// 回调微信
@@ -1041,7 +1049,15 @@ namespace CommunityBackend.Controllers
             Response.Write("<return_code><![CDATA[" + ret + "]]></return_code>");
             Response.Write("<return_msg><![CDATA[" + msg + "]]></return_msg>");
             Response.Write("</xml>");
-            Response.End();
+        }
+
+        /// <summary>
+        /// Ends a notification's reply with what was written to the response: a void action would
+        /// answer 204 No Content, which drops the text, and Mono's Response.End aborts the thread.
+        /// </summary>
+        private static void EndResponse()
+        {
+            throw new HttpResponseException(System.Net.HttpStatusCode.OK);
         }
 
     }
