@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace CommunityBackend.Tests
@@ -55,10 +56,18 @@ namespace CommunityBackend.Tests
         [InlineData("TradeAreas", "南塔")]
         public void AdminIndexRendersTheSeededRows(string controller, string seeded)
         {
-            var page = new Browser().Get(controller);
-
+            var browser = new Browser();
+            var page = browser.Get(controller);
             Assert.Equal(200, page.Status);
-            Assert.Contains(seeded, page.Body);
+
+            // Newer rows that other tests add may push the seeded ones to the last page.
+            string body = page.Body;
+            string last = Regex.Match(body, "第 [0-9]+ / ([0-9]+) 页").Groups[1].Value;
+            if (last != "")
+            {
+                body += browser.Get(controller + "?id=" + last).Body;
+            }
+            Assert.Contains(seeded, body);
         }
 
         [Fact]
