@@ -25,6 +25,7 @@ namespace CommunityBackend.Tests
             int userCharge = (int)WebHost.Get("api/Pay/MakeUserChargePayment/13650000001/12.5")["Data"]["PaymentID"];
             int craftmanCharge = (int)WebHost.Get("api/Pay/MakeCraftmanChargePayment/13650000002/20")["Data"]["PaymentID"];
             int margin = (int)WebHost.Get("api/Pay/MakeRepairMarginPayment/" + order + "/30")["Data"]["PaymentID"];
+            int byWeixin = (int)WebHost.Get("api/Craftman/Pay/WeiXin/13650000002/2550")["Payment"]["PaymentID"];
 
             using (var db = WebHost.Db())
             {
@@ -35,6 +36,8 @@ namespace CommunityBackend.Tests
                 var m = db.Payments.Find(margin);
                 Assert.Equal(new object[] { order, PayType.RepairOrderMargin, 30m, false }, new object[] { m.RepairOrderID, m.type, m.Sum, m.Finished });
                 Assert.Equal(30m, db.RepairOrders.Find(order).Sum);
+                var w = db.Payments.Find(byWeixin);
+                Assert.Equal(new object[] { craftman, 25.5m, PayMethod.WeiXin, false }, new object[] { w.CraftmanID, w.Sum, w.method, w.Finished });
             }
             Assert.Equal("用户不存在!", (string)WebHost.Get("api/Pay/MakeUserChargePayment/13659999999/1")["Message"]);
             Assert.Equal("手艺人不存在!", (string)WebHost.Get("api/Pay/MakeCraftmanChargePayment/13659999999/1")["Message"]);

@@ -460,6 +460,30 @@ namespace CommunityBackend.Controllers
             }
         }
 
+        /// <summary>
+        /// 手艺人充值: a payment of SumCent cents by PayBy (WeiXin or Alipay), finished when the
+        /// payment notification comes.
+        /// </summary>
+        [HttpGet]
+        public object Pay(string PayBy, string Phonenum, int SumCent)
+        {
+            try
+            {
+                using (var db = new CommunityEntities())
+                {
+                    var craftman = db.GetCraftman(Phonenum);
+                    var pm = Payment.CreateCraftmanChargePayment(craftman, (PayMethod)Enum.Parse(typeof(PayMethod), PayBy, true), SumCent / 100m);
+                    db.Payments.Add(pm);
+                    db.SaveChanges();
+                    return new { Code = 1, Msg = "成功", Payment = pm };
+                }
+            }
+            catch (Exception ex)
+            {
+                return new { Code = 0, Msg = ex.Message };
+            }
+        }
+
         [HttpGet]
         public ReturnMsg ChangePwd(string phonenum, string OldPwd, string NewPwd)
         {
