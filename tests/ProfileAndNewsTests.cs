@@ -86,7 +86,7 @@ namespace CommunityBackend.Tests
             NewUser("13610000103", "pw");
             string folder = Path.Combine(WebHost.Root, "Content/UserHead");
 
-            Assert.Equal(1, (int)Upload("api/HeadImage/13610000103/0", "me.JPG")["Code"]);
+            Assert.Equal("/Content/UserHead/13610000103.jpg", (string)Upload("api/HeadImage/13610000103/0", "me.JPG")["URL"]);
             Assert.Equal(".jpg", WebHost.Db().GetUser("13610000103").HeadImgExtName);
             Assert.Equal("image me.JPG", File.ReadAllText(Path.Combine(folder, "13610000103.jpg")));
 

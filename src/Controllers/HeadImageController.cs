@@ -82,7 +82,7 @@ namespace CommunityBackend.Controllers
                 db.SaveChanges();
 
                 }
-                return ReturnMsg.OKMsg;
+                return new { Code = 1, Message = "成功", URL = ht.GetURL(phonenum, ht.GetExtionName(phonenum)) };
             }
             catch (Exception e)
             {
