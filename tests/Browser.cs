@@ -52,7 +52,7 @@ namespace CommunityBackend.Tests
             foreach (var cookie in reply.SetCookies)
             {
                 var pair = cookie.Split(';')[0].Split(new[] { '=' }, 2);
-                if (cookie.Contains("expires=Sat, 01") || cookie.ToLower().Contains("1999") || pair[1] == "") cookies.Remove(pair[0]);
+                if (pair[1] == "") cookies.Remove(pair[0]);
                 else cookies[pair[0]] = pair[1];
             }
             return reply;

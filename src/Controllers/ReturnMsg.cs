@@ -71,16 +71,13 @@ namespace CommunityBackend.Controllers
     /// <summary>
     /// 返回码, 消息和内容(如协议内容)
     /// </summary>
-    public class ReturnMsg<T1, T2, T3>
+    public class ReturnMsg<T1, T2, T3> : ReturnMsg<T1, T2>
     {
-        public T1 Code;
-        public T2 Message;
         public T3 Content;
 
         public ReturnMsg(T1 code, T2 message, T3 content)
+            : base(code, message)
         {
-            Code = code;
-            Message = message;
             Content = content;
         }
     }
@@ -88,16 +85,13 @@ namespace CommunityBackend.Controllers
     /// <summary>
     /// 返回码, 消息和数据
     /// </summary>
-    public class ReturnJSon<T1, T2, T3>
+    public class ReturnJSon<T1, T2, T3> : ReturnMsg<T1, T2>
     {
-        public T1 Code;
-        public T2 Message;
         public T3 Data;
 
         public ReturnJSon(T1 code, T2 message, T3 data)
+            : base(code, message)
         {
-            Code = code;
-            Message = message;
             Data = data;
         }
     }
