@@ -1,10 +1,14 @@
 // Stands in for the Taobao TOP SDK's chat-account (OpenIM) calls (namespaces Top.Api.*), which no
 // registry here serves. Instead of calling the service, DefaultTopClient is the service: it keeps
-// the chat users and tribes in this process (shared by all clients, lost when the process ends)
-// and answers each request from them.
+// the chat users and tribes in the JSON file App_Data/openim.json of the web application (read on
+// the first request, written on each change, so a restart keeps them) and answers each request
+// from them.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Web.Hosting;
+using Newtonsoft.Json;
 using Top.Api.Domain;
 using Top.Api.Request;
 using Top.Api.Response;
@@ -36,7 +40,7 @@ namespace Top.Api
     }
 
     /// <summary>
-    /// Answers the chat-account requests from the users and tribes kept in this process.
+    /// Answers the chat-account requests from the users and tribes kept in App_Data/openim.json.
     /// </summary>
     public class DefaultTopClient : ITopClient
     {
@@ -46,14 +50,39 @@ namespace Top.Api
         private const string AlreadyMemberCode = "6";
 
         private static readonly object sync = new object();
-        private static readonly Dictionary<string, Userinfos> users = new Dictionary<string, Userinfos>();
-        private static readonly Dictionary<long, HashSet<string>> tribeMembers = new Dictionary<long, HashSet<string>>();
 
         /// <summary>
-        /// Last tribe id handed out; begun at the start time in milliseconds so that ids of an
-        /// earlier run, still kept by callers, are not handed out again.
+        /// The users and tribes; null until read from the file.
         /// </summary>
-        private static long lastTribeId = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
+        private static Store store;
+
+        /// <summary>
+        /// The file's content.
+        /// </summary>
+        private class Store
+        {
+            public Dictionary<string, Userinfos> Users = new Dictionary<string, Userinfos>();
+
+            public Dictionary<long, HashSet<string>> TribeMembers = new Dictionary<long, HashSet<string>>();
+
+            /// <summary>
+            /// Last tribe id handed out; a new file begins at its time in milliseconds.
+            /// </summary>
+            public long LastTribeId = DateTime.UtcNow.Ticks / TimeSpan.TicksPerMillisecond;
+        }
+
+        /// <summary>
+        /// App_Data/openim.json of the web application (openim.json in the base directory when not hosted).
+        /// </summary>
+        private static string StorePath
+        {
+            get
+            {
+                return HostingEnvironment.IsHosted
+                    ? HostingEnvironment.MapPath("~/App_Data/openim.json")
+                    : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "openim.json");
+            }
+        }
 
         /// <summary>
         /// The arguments are not used: no server is called.
@@ -66,6 +95,10 @@ namespace Top.Api
         {
             lock (sync)
             {
+                if (store == null)
+                {
+                    store = File.Exists(StorePath) ? JsonConvert.DeserializeObject<Store>(File.ReadAllText(StorePath)) : new Store();
+                }
                 TopResponse response;
                 if (request is OpenimUsersAddRequest)
                 {
@@ -91,6 +124,10 @@ namespace Top.Api
                 {
                     throw new NotSupportedException(request.GetType().Name);
                 }
+                if (!response.IsError && !(request is OpenimUsersGetRequest))
+                {
+                    File.WriteAllText(StorePath, JsonConvert.SerializeObject(store));
+                }
                 return (T)response;
             }
         }
@@ -101,7 +138,7 @@ namespace Top.Api
         private static OpenimUsersAddResponse AddUsers(OpenimUsersAddRequest request)
         {
             var response = new OpenimUsersAddResponse();
-            var existing = request.Userinfos_.Where(u => users.ContainsKey(u.Userid)).Select(u => u.Userid);
+            var existing = request.Userinfos_.Where(u => store.Users.ContainsKey(u.Userid)).Select(u => u.Userid);
             if (existing.Any())
             {
                 Fail(response, "1", "用户已存在:" + string.Join(",", existing));
@@ -109,7 +146,7 @@ namespace Top.Api
             }
             foreach (Userinfos user in request.Userinfos_)
             {
-                users.Add(user.Userid, user);
+                store.Users.Add(user.Userid, user);
             }
             return response;
         }
@@ -118,7 +155,7 @@ namespace Top.Api
         {
             return new OpenimUsersGetResponse
             {
-                Userinfos = SplitIds(request.Userids).Where(users.ContainsKey).Select(id => users[id]).ToList()
+                Userinfos = SplitIds(request.Userids).Where(store.Users.ContainsKey).Select(id => store.Users[id]).ToList()
             };
         }
 
@@ -129,7 +166,7 @@ namespace Top.Api
         {
             var response = new OpenimUsersDeleteResponse();
             List<string> ids = SplitIds(request.Userids);
-            var missing = ids.Where(id => !users.ContainsKey(id));
+            var missing = ids.Where(id => !store.Users.ContainsKey(id));
             if (missing.Any())
             {
                 Fail(response, "1", "用户不存在:" + string.Join(",", missing));
@@ -137,8 +174,8 @@ namespace Top.Api
             }
             foreach (string id in ids)
             {
-                users.Remove(id);
-                foreach (HashSet<string> members in tribeMembers.Values)
+                store.Users.Remove(id);
+                foreach (HashSet<string> members in store.TribeMembers.Values)
                 {
                     members.Remove(id);
                 }
@@ -151,8 +188,8 @@ namespace Top.Api
         /// </summary>
         private static OpenimTribeCreateResponse CreateTribe(OpenimTribeCreateRequest request)
         {
-            long id = ++lastTribeId;
-            tribeMembers.Add(id, new HashSet<string> { request.User_.Uid });
+            long id = ++store.LastTribeId;
+            store.TribeMembers.Add(id, new HashSet<string> { request.User_.Uid });
             return new OpenimTribeCreateResponse { TribeInfo = new TribeInfo { TribeId = id } };
         }
 
@@ -160,7 +197,7 @@ namespace Top.Api
         {
             var response = new OpenimTribeJoinResponse();
             HashSet<string> members;
-            if (!tribeMembers.TryGetValue(request.TribeId, out members))
+            if (!store.TribeMembers.TryGetValue(request.TribeId, out members))
             {
                 Fail(response, "1", "群不存在:" + request.TribeId);
             }
