@@ -23,6 +23,10 @@ namespace CommunityBackend.Tests
             Assert.Equal("/merchant/Account/Login", new Browser().Get("merchant/Home/Index").Location);
             Assert.Contains("密码错误", new Browser().Submit("merchant/Account/Login", "merchant/Account/Login",
                 new NameValueCollection { { "phonenumber", "13900006789" }, { "Password", "788" } }).Body);
+            var unknown = new Browser().Submit("merchant/Account/Login", "merchant/Account/Login",
+                new NameValueCollection { { "phonenumber", "13900000000" }, { "Password", "789" } });
+            Assert.Equal(200, unknown.Status);
+            Assert.Contains("商家账号不存在", unknown.Body);
 
             var browser = SignedIn("13900006789", "789");
             Assert.Contains("789", browser.Get("merchant/Home/Index").Body);

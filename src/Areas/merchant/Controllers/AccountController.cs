@@ -2,6 +2,7 @@ using CommunityBackend.Areas.merchant.Models;
 using CommunityBackend.Models;
 using Microsoft.Owin.Security;
 using System;
+using System.Linq;
 using System.Security.Claims;
 using System.Web;
 using System.Web.Mvc;
@@ -34,7 +35,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
 
             if (ModelState.IsValid)
             {
-                Merchant merchant = db.GetMerchant(model.phonenumber);
+                Merchant merchant = db.Merchants.Where(m => m.phonenumber == model.phonenumber).FirstOrDefault();
                 if (merchant == null)
                 {
                     ModelState.AddModelError("UserName", "商家账号不存在");
