@@ -87,9 +87,10 @@ namespace CommunityBackend.Tests
             Assert.Equal(2, ids.Length);
             Assert.Contains("\"description\":\"预定单:" + ids[1] + "\"", File.ReadAllText(Path.Combine(WebHost.Root, "App_Data/umeng-push.log")));
 
-            Assert.Equal(1, (int)WebHost.Get("api/Merchant/AcceptPreorder/13630000301/" + ids[0])["Code"]);
-            Assert.Equal(new[] { ids[1] }, WebHost.Get("api/Merchant/GetPreorderByPage/13630000301/10/1")["Preorders"].Select(p => (int)p["PreorderID"]));
             Assert.Equal(1, (int)WebHost.Get("api/Preorder/CancelByUser/13630000302/" + ids[1])["Code"]);
+            Assert.Equal(new[] { ids[0] }, WebHost.Get("api/Merchant/GetPreorderByPage/13630000301/10/1")["Preorders"].Select(p => (int)p["PreorderID"]));
+            Assert.Equal(1, (int)WebHost.Get("api/Merchant/AcceptPreorder/13630000301/" + ids[0])["Code"]);
+            Assert.Empty(WebHost.Get("api/Merchant/GetPreorder/13630000301")["Preorders"]);
             Assert.Equal(1, (int)WebHost.Get("api/User/FinishPreorder/" + ids[0])["Code"]);
 
             Assert.Equal((int)PreorderStatus.Finished, (int)WebHost.Get("api/Preorder/" + ids[0])["Data"]["Status"]);

@@ -110,6 +110,7 @@ namespace CommunityBackend.Controllers
                     User user = db.GetUser(UserPhone);
                     preorder.Cancel(user.UserID);
                     db.SaveChanges();
+                    ServiceFair.Instance().RemoveWaitedPreorder(db.GetMerchant(preorder.MerchantID).phonenumber, PreorderID);
 
                     return new { Code = 1, Message = "成功" };
                 }
