@@ -60,12 +60,14 @@ namespace CommunityBackend.Tests
             var page = browser.Get(controller);
             Assert.Equal(200, page.Status);
 
-            // Newer rows that other tests add may push the seeded ones to the last page.
+            // Newer rows that other tests add may push the seeded ones to any later page.
             string body = page.Body;
-            string last = Regex.Match(body, "第 [0-9]+ / ([0-9]+) 页").Groups[1].Value;
-            if (last != "")
+            Match pages = Regex.Match(body, "第 [0-9]+ / ([0-9]+) 页");
+            for (int i = 2; pages.Success && i <= int.Parse(pages.Groups[1].Value) && !body.Contains(seeded); i++)
             {
-                body += browser.Get(controller + "?id=" + last).Body;
+                page = browser.Get(controller + "?id=" + i);
+                body += page.Body;
+                pages = Regex.Match(page.Body, "第 [0-9]+ / ([0-9]+) 页");
             }
             Assert.Contains(seeded, body);
         }
