@@ -21,6 +21,11 @@ namespace CommunityBackend.Tests
         public void SeededMerchantSignsInAndListsOnlyItsWares()
         {
             Assert.Equal("/merchant/Account/Login", new Browser().Get("merchant/Home/Index").Location);
+            Assert.Equal("/merchant/Account/Login", new Browser().Get("merchant/Wares/Index").Location);
+            using (var db = WebHost.Db())
+            {
+                Assert.NotEqual("789", db.Merchants.Single(m => m.phonenumber == "13900006789").password);
+            }
             Assert.Contains("密码错误", new Browser().Submit("merchant/Account/Login", "merchant/Account/Login",
                 new NameValueCollection { { "phonenumber", "13900006789" }, { "Password", "788" } }).Body);
             var unknown = new Browser().Submit("merchant/Account/Login", "merchant/Account/Login",

@@ -260,6 +260,21 @@ namespace CommunityBackend.Tests
             Assert.Equal("明天停水", (string)Pushes("USER", user).Last()["payload"]["body"]["text"]);
             Assert.Equal("功夫人 - 系统消息", (string)Pushes("CRAFTMAN", craftman).Single()["payload"]["aps"]["alert"]);
             Assert.Equal("停水通知\n\n明天停水", (string)Pushes("MERCHANT", merchant).Last()["description"]);
+
+            // Editing the message changes it in place.
+            int msg;
+            using (var db = WebHost.Db())
+            {
+                msg = db.SystemMsgs.Single(m => m.Title == "停水通知").SystemMsgID;
+            }
+            new Browser().Submit("SystemMsgs/Edit/" + msg, "SystemMsgs/Edit/" + msg, new NameValueCollection
+            {
+                { "SystemMsgID", msg.ToString() }, { "Title", "停水通知" }, { "Content", "后天停水" }, { "UserPhonenum", "13650000061" }
+            });
+            using (var db = WebHost.Db())
+            {
+                Assert.Equal("后天停水", db.SystemMsgs.Single(m => m.Title == "停水通知").Content);
+            }
         }
 
         [Fact]

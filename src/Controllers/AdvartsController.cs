@@ -58,9 +58,9 @@ namespace CommunityBackend.Controllers
             // again with no error added.
             if (ModelState.IsValid && Request.Files.Count>0 && Request.Files[0].ContentLength > 0)
             {
-                // Substring(1) drops the leading dot; a file name with no extension gives an empty
-                // string here and Substring(1) throws.
-                advart.BannerExtName = Path.GetExtension(Request.Files[0].FileName).Substring(1);
+                // TrimStart drops the leading dot; a file name with no extension gives an empty
+                // string here.
+                advart.BannerExtName = Path.GetExtension(Request.Files[0].FileName).TrimStart('.');
                
                 // The row is saved first so the generated AdvartID exists before the banner file
                 // is written; if SaveAs throws, Complete is skipped and the insert rolls back.
@@ -105,7 +105,7 @@ namespace CommunityBackend.Controllers
             {
                 if (Request.Files.Count > 0 && Request.Files[0].ContentLength > 0)
                 {
-                    advart.BannerExtName = Path.GetExtension(Request.Files[0].FileName).Substring(1);
+                    advart.BannerExtName = Path.GetExtension(Request.Files[0].FileName).TrimStart('.');
                     // The file is written before SaveChanges, so a failing save can leave the new
                     // banner on disk with the old extension in the row.
                     ADBannerTool.SaveAs(Request.Files[0], advart);
@@ -140,6 +140,10 @@ namespace CommunityBackend.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             Advart advart = db.Advarts.Find(id);
+            if (advart == null)
+            {
+                return HttpNotFound();
+            }
             db.Advarts.Remove(advart);
             db.SaveChanges();
             // The file is removed only after the row is gone; Find returning null for an unknown

@@ -103,6 +103,10 @@ namespace CommunityBackend.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             Coupon coupon = db.Coupons.Find(id);
+            if (coupon == null)
+            {
+                return HttpNotFound();
+            }
             db.Coupons.Remove(coupon);
             db.SaveChanges();
             return RedirectToAction("Index");

@@ -49,6 +49,10 @@ namespace CommunityBackend.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             Feedback feedback = db.Feedbacks.Find(id);
+            if (feedback == null)
+            {
+                return HttpNotFound();
+            }
             db.Feedbacks.Remove(feedback);
             db.SaveChanges();
             return RedirectToAction("Index");

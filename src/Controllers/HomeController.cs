@@ -10,10 +10,11 @@ namespace CommunityBackend.Controllers
         public ActionResult Index()
         {
             // The UserType claim checks come before the authentication check, so estate and
-            // merchant accounts are redirected and never reach the staff home view.
+            // merchant accounts are redirected and never reach the staff home view: merchants to
+            // their own back office, estate accounts (which have none here) to the staff login.
             if (HttpContext.GetOwinContext().Authentication.User.HasClaim("UserType", "Estate"))
             {
-                return RedirectToAction("Index", "Home", new { ut = "estate" });
+                return RedirectToAction("Login", "Account");
             }
             else if (HttpContext.GetOwinContext().Authentication.User.HasClaim("UserType", "Merchant"))
             {

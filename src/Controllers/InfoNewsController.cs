@@ -70,7 +70,7 @@ namespace CommunityBackend.Controllers
                     db.SaveChanges();
                     if (Request.Files[0].FileName != "")
                     {
-                        infoNews.ImgExtName = Path.GetExtension(Request.Files[0].FileName).Substring(1);
+                        infoNews.ImgExtName = Path.GetExtension(Request.Files[0].FileName).TrimStart('.');
                         InfoNewsImageTool.SaveAs(Request.Files[0], infoNews);
                     }
                     db.SaveChanges();
@@ -113,7 +113,7 @@ namespace CommunityBackend.Controllers
                 db.Entry(infoNews).State = EntityState.Modified;
                 if (Request.Files[0].FileName != "")
                 {
-                    infoNews.ImgExtName = Path.GetExtension(Request.Files[0].FileName).Substring(1);
+                    infoNews.ImgExtName = Path.GetExtension(Request.Files[0].FileName).TrimStart('.');
                     InfoNewsImageTool.SaveAs(Request.Files[0], infoNews);
                 }
                 db.SaveChanges();
@@ -149,6 +149,10 @@ namespace CommunityBackend.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             InfoNews infonews = db.InfoNewses.Find(id);
+            if (infonews == null)
+            {
+                return HttpNotFound();
+            }
             db.InfoNewses.Remove(infonews);
             InfoNewsImageTool.Delete(infonews);
             db.SaveChanges();

@@ -63,7 +63,7 @@ namespace CommunityBackend.Controllers
                     db.SaveChanges();
                     if (Request.Files[0].FileName != "")
                     {
-                        preInfo.ImgExtName = System.IO.Path.GetExtension(Request.Files[0].FileName).Substring(1);
+                        preInfo.ImgExtName = System.IO.Path.GetExtension(Request.Files[0].FileName).TrimStart('.');
                         PreInfoImageTool.SaveAs(Request.Files[0], preInfo);
                     }
                     db.SaveChanges();
@@ -104,7 +104,7 @@ namespace CommunityBackend.Controllers
                 db.Entry(preInfo).State = EntityState.Modified;
                 if (Request.Files[0].FileName != "")
                 {
-                    preInfo.ImgExtName = System.IO.Path.GetExtension(Request.Files[0].FileName).Substring(1);
+                    preInfo.ImgExtName = System.IO.Path.GetExtension(Request.Files[0].FileName).TrimStart('.');
                     PreInfoImageTool.SaveAs(Request.Files[0], preInfo);
                 }
                 db.SaveChanges();
@@ -136,6 +136,10 @@ namespace CommunityBackend.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             PreInfo preInfo = db.PreInfoes.Find(id);
+            if (preInfo == null)
+            {
+                return HttpNotFound();
+            }
             db.PreInfoes.Remove(preInfo);
             PreInfoImageTool.Delete(preInfo);
             db.SaveChanges();

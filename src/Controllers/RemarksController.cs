@@ -111,6 +111,10 @@ namespace CommunityBackend.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             Remark remark = db.Remarks.Find(id);
+            if (remark == null)
+            {
+                return HttpNotFound();
+            }
             db.Remarks.Remove(remark);
             db.SaveChanges();
             return RedirectToAction("Index");

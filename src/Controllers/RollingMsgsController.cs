@@ -119,6 +119,10 @@ namespace CommunityBackend.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             RollingMsg rollingmsg = db.RollingMsgs.Find(id);
+            if (rollingmsg == null)
+            {
+                return HttpNotFound();
+            }
             db.RollingMsgs.Remove(rollingmsg);
             db.SaveChanges();
             return RedirectToAction("Index");

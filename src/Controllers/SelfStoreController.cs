@@ -40,7 +40,7 @@ namespace CommunityBackend.Controllers
                 modifyingMch.address = merchant.address;
                 if (Request.Files.Count > 0 && Request.Files[0].ContentLength > 0)
                 {
-                    modifyingMch.BannerImgExtName = System.IO.Path.GetExtension(Request.Files[0].FileName).Substring(1);
+                    modifyingMch.BannerImgExtName = System.IO.Path.GetExtension(Request.Files[0].FileName).TrimStart('.');
                     MerchantBannerTool.SaveAs(Request.Files[0], modifyingMch);
                 }
                 db.SaveChanges();

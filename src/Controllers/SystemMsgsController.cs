@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Entity;
 using System.Linq;
 using System.Net;
 using System.Web;
@@ -60,10 +61,10 @@ namespace CommunityBackend.Controllers
 
                     SystemMsg systemMsg = smvm.CreateSystemMsg(db);
 
-                    DoTheSystemMsgPush(systemMsg);
-
                     db.SystemMsgs.Add(systemMsg);
                     db.SaveChanges();
+
+                    DoTheSystemMsgPush(systemMsg);
                     return RedirectToAction("Index");
                 }
             }
@@ -96,7 +97,7 @@ namespace CommunityBackend.Controllers
         // 更多详细信息，请参阅 http://go.microsoft.com/fwlink/?LinkId=317598。
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public ActionResult Edit([Bind(Include = "Title,Content,CraftPhonenum,MerPhonenum,UserPhonenum")] SystemMsgViewModal smvm)
+        public ActionResult Edit([Bind(Include = "SystemMsgID,Title,Content,CraftPhonenum,MerPhonenum,UserPhonenum")] SystemMsgViewModal smvm)
         {
 
             try
@@ -106,10 +107,10 @@ namespace CommunityBackend.Controllers
 
                     SystemMsg systemMsg = smvm.CreateSystemMsg(db);
 
-                    DoTheSystemMsgPush(systemMsg);
-
-                    db.SystemMsgs.Add(systemMsg);
+                    db.Entry(systemMsg).State = EntityState.Modified;
                     db.SaveChanges();
+
+                    DoTheSystemMsgPush(systemMsg);
                     return RedirectToAction("Index");
                 }
             }
@@ -145,6 +146,10 @@ namespace CommunityBackend.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             SystemMsg systemMsg = db.SystemMsgs.Find(id);
+            if (systemMsg == null)
+            {
+                return HttpNotFound();
+            }
             db.SystemMsgs.Remove(systemMsg);
             db.SaveChanges();
             return RedirectToAction("Index");

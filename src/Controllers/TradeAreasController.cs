@@ -124,6 +124,10 @@ namespace CommunityBackend.Controllers
         public ActionResult DeleteConfirmed(int id)
         {
             TradeArea tradeArea = db.TradeAreas.Find(id);
+            if (tradeArea == null)
+            {
+                return HttpNotFound();
+            }
             db.TradeAreas.Remove(tradeArea);
             db.SaveChanges();
             return RedirectToAction("Index");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.Entity;
 using System.Web;
 using System.Security.Cryptography;
+using CommunityBackend.Tool;
 
 namespace CommunityBackend.Models
 {
@@ -225,7 +226,7 @@ namespace CommunityBackend.Models
                 new User{ phonenumber = "13900006349", password = "123456", nickname = "明天", HeadImgExtName = ".jpg", communityID = 1 },
                 new User{ phonenumber = "13900001234", password = "13900001234", nickname = "qq用户", HeadImgExtName = ".jpg", communityID = 1, QQopenid="QQ_OPENID_PLACEHOLDER" }
             };
-            us.ForEach((User u) => { context.Users.Add(u); });
+            us.ForEach((User u) => { u.password = PasswordTool.Hash(u.password); context.Users.Add(u); });
             context.SaveChanges();
         }
 
@@ -244,7 +245,7 @@ namespace CommunityBackend.Models
                 new Craftman{ phonenumber = "13700001122", password = "123456", nickname = "我是手艺人", address = "asdf", HeadImgExtName = ".jpg", TradeAreas = "请选择服务商圈", WorkType = 2 },
                 new Craftman{ phonenumber = "159", password = "123456", nickname = "nihao111", address = "asdf", HeadImgExtName = ".jpg", TradeAreas = "长白岛,三好街,", WorkType = 2 }
             };
-            cs.ForEach((Craftman c) => { context.Craftmen.Add(c); });
+            cs.ForEach((Craftman c) => { c.password = PasswordTool.Hash(c.password); context.Craftmen.Add(c); });
             context.SaveChanges();
         }
 
@@ -267,7 +268,7 @@ namespace CommunityBackend.Models
                 new Merchant{ phonenumber = "13900006349", password = "123456", nickname = "接口", gender=true, address="考虑考虑", longitude = 123.635737, latitude = 41.589485, Brief = "13900006349的店主", HeadImgExtName = ".jpg", BannerImgExtName = "jpg", ServiceTypeID=1,
                     Rate = 5, OrderCnt = 10, OpenRange="0 - 24", StoreName="搜索全部", communityID=4 }
             };
-            ms.ForEach((Merchant m) => { context.Merchants.Add(m); });
+            ms.ForEach((Merchant m) => { m.password = PasswordTool.Hash(m.password); context.Merchants.Add(m); });
             context.SaveChanges();
 
             // The key is read only after SaveChanges, because Entity Framework fills in the

@@ -1,5 +1,6 @@
 using CommunityBackend.Areas.merchant.Models;
 using CommunityBackend.Models;
+using CommunityBackend.Tool;
 using Microsoft.Owin.Security;
 using System;
 using System.Linq;
@@ -40,7 +41,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
                 {
                     ModelState.AddModelError("UserName", "商家账号不存在");
                 }
-                else if (merchant.password == model.Password)
+                else if (PasswordTool.Check(merchant.password, model.Password))
                 {
                     var claims = new ClaimsIdentity("ApplicationCookie");
                     claims.AddClaim(new Claim("UserType", "Merchant"));
@@ -66,6 +67,15 @@ namespace CommunityBackend.Areas.merchant.Controllers
         {
             AuthenticationManager.SignOut();
             return RedirectToAction("Index", "Home");
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         private Microsoft.Owin.Security.IAuthenticationManager AuthenticationManager

@@ -214,12 +214,27 @@ namespace CommunityBackend.Areas.merchant.Controllers
         {
             Merchant CurMerchant = GetCurrentMerchant();
             Ware ware = db.Wares.Where(w => w.WareID == id && w.MerchantID == CurMerchant.MerchantID).FirstOrDefault();
+            if (ware == null)
+            {
+                return HttpNotFound();
+            }
             db.Wares.Remove(ware);
             // The row is removed before its images, so a failed database delete leaves the
             // pictures in place.
             db.SaveChanges();
             WareImageTool.Delete(ware);
             return RedirectToAction("Index");
+        }
+
+        /// <summary>
+        /// Every wares page is for a signed-in merchant; anyone else is sent to the merchant login.
+        /// </summary>
+        protected override void OnActionExecuting(ActionExecutingContext filterContext)
+        {
+            if (!HttpContext.GetOwinContext().Authentication.User.HasClaim("UserType", "Merchant"))
+            {
+                filterContext.Result = RedirectToAction("Login", "Account", new { area = "merchant" });
+            }
         }
 
         protected override void Dispose(bool disposing)
@@ -245,7 +260,8 @@ namespace CommunityBackend.Areas.merchant.Controllers
         {
             get
             {
-                // First throws if the signed-in user carries no MobilePhone claim.
+                // First throws if the signed-in user carries no MobilePhone claim; OnActionExecuting
+                // lets only merchants, who carry it, reach the actions.
                 return HttpContext.GetOwinContext().Authentication.User.Claims.Where(c => c.Type == System.Security.Claims.ClaimTypes.MobilePhone).First().Value;
             }
         }
