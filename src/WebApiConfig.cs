@@ -876,7 +876,7 @@ namespace CommunityBackend
             );
             config.Routes.MapHttpRoute(
                 name: "UserChangePwd",
-                routeTemplate: "api/User/ChangePwd/{Phonenum}/{OldPwd}/{NewPwd}",
+                routeTemplate: "api/User/ChangePwd/{Phonenum}",
                 defaults: new { controller = "User", action = "ChangePwd" }
             );
             config.Routes.MapHttpRoute(
@@ -932,12 +932,12 @@ namespace CommunityBackend
             );
             config.Routes.MapHttpRoute(
                 name: "MerchantRegister",
-                routeTemplate: "api/Merchant/Reg/{phonenum}/{pwd}/{nickname}/{servicetypeid}",
+                routeTemplate: "api/Merchant/Reg/{phonenum}/{nickname}/{servicetypeid}",
                 defaults: new { controller = "Merchant", action = "Register" }
             );
             config.Routes.MapHttpRoute(
                 name: "MerchantLogin",
-                routeTemplate: "api/Merchant/Login/{phonenum}/{pwd}/{PhoneType}",
+                routeTemplate: "api/Merchant/Login/{phonenum}/{PhoneType}",
                 defaults: new { controller = "Merchant", action = "Login" }
             );
             config.Routes.MapHttpRoute(
@@ -982,7 +982,7 @@ namespace CommunityBackend
             );
             config.Routes.MapHttpRoute(
                 name: "MerchantChangePwd",
-                routeTemplate: "api/Merchant/ChangePwd/{Phonenum}/{OldPwd}/{NewPwd}",
+                routeTemplate: "api/Merchant/ChangePwd/{Phonenum}",
                 defaults: new { controller = "Merchant", action = "ChangePwd" }
             );
         }
@@ -1064,7 +1064,7 @@ namespace CommunityBackend
 
             config.Routes.MapHttpRoute(
                 name: "CraftmanChangePwd",
-                routeTemplate: "api/Craftman/ChangePwd/{Phonenum}/{OldPwd}/{NewPwd}",
+                routeTemplate: "api/Craftman/ChangePwd/{Phonenum}",
                 defaults: new { controller = "Craftman", action = "ChangePwd" }
             );
 

@@ -147,9 +147,12 @@ namespace CommunityBackend.Tests
             Assert.Equal("NewShop", (string)WebHost.Get("api/Merchant/13630000331")["Merchant"]["nickname"]);
             Assert.Equal("不支持的修改项", (string)WebHost.Get("api/Merchant/Update/13630000331/color/red")["Message"]);
 
-            Assert.Equal("旧密码不对！", (string)WebHost.Get("api/Merchant/ChangePwd/13630000331/x/y")["Message"]);
-            Assert.Equal(1, (int)WebHost.Get("api/Merchant/ChangePwd/13630000331/1/2")["Code"]);
-            Assert.Equal(1, (int)WebHost.Get("api/Merchant/Login/13630000331/2/0")["Code"]);
+            Assert.Equal(0, (int)WebHost.Get("api/Merchant/Update/13630000331/pwd/3")["Code"]);
+
+            Assert.Equal("旧密码不对！", (string)WebHost.Post("api/Merchant/ChangePwd/13630000331", new NameValueCollection { { "OldPwd", "x" }, { "NewPwd", "y" } })["Message"]);
+            Assert.Equal(1, (int)WebHost.Post("api/Merchant/ChangePwd/13630000331", new NameValueCollection { { "OldPwd", "1" }, { "NewPwd", "2" } })["Code"]);
+            Assert.Equal(0, (int)WebHost.Post("api/Merchant/Login/13630000331/0", new NameValueCollection { { "pwd", "3" } })["Code"]);
+            Assert.Equal(1, (int)WebHost.Post("api/Merchant/Login/13630000331/0", new NameValueCollection { { "pwd", "2" } })["Code"]);
         }
 
         [Fact]

@@ -46,9 +46,11 @@ namespace CommunityBackend.Tests
                 new object[] { (string)user["Recphonenumber"], (string)user["nickname"], (bool)user["gender"], (string)user["address"], (int)user["communityID"], (bool)user["NeedNotify"], (string)user["QQopenid"] });
             Assert.Equal("不支持的修改项", (string)WebHost.Get("api/User/Update/13610000101/point/99")["Message"]);
 
-            Assert.Equal("旧密码不对！", (string)WebHost.Get("api/User/ChangePwd/13610000101/wrong/new1")["Message"]);
-            Assert.Equal(1, (int)WebHost.Get("api/User/ChangePwd/13610000101/old/new1")["Code"]);
-            Assert.Equal("new1", WebHost.Db().GetUser("13610000101").password);
+            Assert.Equal("旧密码不对！", (string)WebHost.Post("api/User/ChangePwd/13610000101", new NameValueCollection { { "OldPwd", "wrong" }, { "NewPwd", "new1" } })["Message"]);
+            Assert.Equal(1, (int)WebHost.Post("api/User/ChangePwd/13610000101", new NameValueCollection { { "OldPwd", "old" }, { "NewPwd", "new1" } })["Code"]);
+            string stored = WebHost.Db().GetUser("13610000101").password;
+            Assert.NotEqual("new1", stored);
+            Assert.True(CommunityBackend.Tool.PasswordTool.Check(stored, "new1"));
         }
 
         [Fact]
@@ -110,7 +112,7 @@ namespace CommunityBackend.Tests
         public void FeedbackNamesItsSenderKind()
         {
             NewUser("13610000105", "pw");
-            WebHost.Get("api/Merchant/Reg/13610000106/pw/反馈店/1");
+            WebHost.Post("api/Merchant/Reg/13610000106/反馈店/1", new NameValueCollection { { "pwd", "pw" } });
             using (var db = WebHost.Db())
             {
                 db.Craftmen.Add(new Craftman { phonenumber = "13610000107", CommunityID = db.Communities.First().CommunityID });
@@ -161,6 +163,7 @@ namespace CommunityBackend.Tests
             var login = WebHost.Get("api/User/LoginByQQ/QQ8A109/1");
             Assert.Equal(new[] { "13610000109", "企鹅", ".png" }, new[] { (string)login["User"]["phonenumber"], (string)login["User"]["nickname"], (string)login["User"]["HeadImgExtName"] });
             Assert.Equal(OSType.Android, WebHost.Db().GetUser("13610000109").PhoneTypeByLogin);
+            Assert.NotEqual("13610000109", WebHost.Db().GetUser("13610000109").password);
             Assert.Equal(2, (int)WebHost.Get("api/User/LoginByQQ/QQ8A-none/1")["Code"]);
         }
 

@@ -129,6 +129,8 @@ namespace CommunityBackend.Tests
             int forOne = LastOrderOf("13640000301");
             Assert.Equal(1, (int)WebHost.Get("api/Craftman/AcceptOrder/13640000302/" + forOne + "/true")["Code"]);
             Assert.Equal(RepairOrderStatus.ForToPay, Order(forOne).Status);
+            Assert.Equal(0, (int)WebHost.Get("api/Craftman/AcceptOrder/13640000302/" + forOne + "/false")["Code"]);
+            Assert.Equal(RepairOrderStatus.ForToPay, Order(forOne).Status);
             Assert.Equal(1, (int)WebHost.Get("api/Craftman/QueryResult/13640000302/" + forOne)["Code"]);
 
             Assert.Equal(1, (int)WebHost.Get("api/Craftman/StopWork/13640000302")["Code"]);
@@ -167,12 +169,13 @@ namespace CommunityBackend.Tests
             Assert.Equal(1, (int)WebHost.Get("api/Craftman/Update/13640000501/address/五号楼")["Code"]);
             Assert.Equal("不支持的修改项", (string)WebHost.Get("api/Craftman/Update/13640000501/bogus/1")["Message"]);
             Assert.Equal(1, (int)WebHost.Post("api/Craftman/UpdateBrief/13640000501/brief", new NameValueCollection { { "value", "十年经验" } })["Code"]);
-            Assert.Equal("旧密码不对！", (string)WebHost.Get("api/Craftman/ChangePwd/13640000501/wrong/new")["Message"]);
-            Assert.Equal(1, (int)WebHost.Get("api/Craftman/ChangePwd/13640000501/old/new")["Code"]);
+            Assert.Equal("旧密码不对！", (string)WebHost.Post("api/Craftman/ChangePwd/13640000501", new NameValueCollection { { "OldPwd", "wrong" }, { "NewPwd", "new" } })["Message"]);
+            Assert.Equal(1, (int)WebHost.Post("api/Craftman/ChangePwd/13640000501", new NameValueCollection { { "OldPwd", "old" }, { "NewPwd", "new" } })["Code"]);
             using (var db = WebHost.Db())
             {
                 var c = db.GetCraftman("13640000501");
-                Assert.Equal(new[] { "五号楼", "十年经验", "new" }, new[] { c.address, c.Brief, c.password });
+                Assert.Equal(new[] { "五号楼", "十年经验" }, new[] { c.address, c.Brief });
+                Assert.True(c.password != "new" && CommunityBackend.Tool.PasswordTool.Check(c.password, "new"));
                 Assert.Equal("五号楼", (string)WebHost.Get("api/Craftman/ByID/" + c.CraftmanID)["craftman"]["address"]);
             }
         }

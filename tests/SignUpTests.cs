@@ -1,4 +1,5 @@
 using System.Collections.Specialized;
+using CommunityBackend.Models;
 using Xunit;
 
 namespace CommunityBackend.Tests
@@ -30,9 +31,12 @@ namespace CommunityBackend.Tests
         {
             WebHost.Get("api/Identify/13811110002");
             string code = sms.LastCode("13811110002");
+            string wrong = code == "000000" ? "111111" : "000000";
 
+            Assert.Equal(0, (int)WebHost.Get("api/User/Reg/13811110002/" + wrong)["Code"]);
             Assert.Equal(1, (int)WebHost.Get("api/User/Reg/13811110002/" + code)["Code"]);
             Assert.Equal(7, (int)WebHost.Get("api/User/Reg/13811110002/" + code)["Code"]);
+            Assert.Equal(0, (int)WebHost.Get("api/User/Login/13811110002/" + wrong + "/1")["Code"]);
             Assert.Equal(1, (int)WebHost.Get("api/User/Login/13811110002/" + code + "/1")["Code"]);
             Assert.Equal(".png", (string)WebHost.Get("api/User/13811110002")["User"]["HeadImgExtName"]);
         }
@@ -54,11 +58,14 @@ namespace CommunityBackend.Tests
         [Fact]
         public void MerchantRegistersAndLogsInWithItsPassword()
         {
-            Assert.Equal(1, (int)WebHost.Get("api/Merchant/Reg/13911110004/pw4/新店/1")["Code"]);
-            Assert.Equal(7, (int)WebHost.Get("api/Merchant/Reg/13911110004/pw4/新店/1")["Code"]);
-            Assert.Equal(0, (int)WebHost.Get("api/Merchant/Login/13911110004/pw5/0")["Code"]);
-            Assert.Equal(1, (int)WebHost.Get("api/Merchant/Login/13911110004/pw4/0")["Code"]);
-            Assert.Equal("新店", (string)WebHost.Get("api/Merchant/13911110004")["Merchant"]["nickname"]);
+            Assert.Equal(1, (int)WebHost.Post("api/Merchant/Reg/13911110004/新店/1", new NameValueCollection { { "pwd", "pw4" } })["Code"]);
+            Assert.Equal(7, (int)WebHost.Post("api/Merchant/Reg/13911110004/新店/1", new NameValueCollection { { "pwd", "pw4" } })["Code"]);
+            Assert.Equal(0, (int)WebHost.Post("api/Merchant/Login/13911110004/0", new NameValueCollection { { "pwd", "pw5" } })["Code"]);
+            Assert.Equal(1, (int)WebHost.Post("api/Merchant/Login/13911110004/0", new NameValueCollection { { "pwd", "pw4" } })["Code"]);
+            var merchant = WebHost.Get("api/Merchant/13911110004")["Merchant"];
+            Assert.Equal("新店", (string)merchant["nickname"]);
+            Assert.Null(merchant["password"]);
+            Assert.NotEqual("pw4", WebHost.Db().GetMerchant("13911110004").password);
         }
     }
 }

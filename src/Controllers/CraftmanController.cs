@@ -484,19 +484,24 @@ namespace CommunityBackend.Controllers
             }
         }
 
-        [HttpGet]
-        public ReturnMsg ChangePwd(string phonenum, string OldPwd, string NewPwd)
+        /// <summary>
+        /// The passwords come in the form (OldPwd, NewPwd), not in the URL.
+        /// </summary>
+        [HttpPost]
+        public ReturnMsg ChangePwd(string phonenum)
         {
+            HttpRequestBase request = ((HttpContextBase)Request.Properties["MS_HttpContext"]).Request;
+            string OldPwd = request.Form["OldPwd"], NewPwd = request.Form["NewPwd"];
             try
             {
                 using (var db = new CommunityEntities())
                 {
                     var craftman = db.GetCraftman(phonenum);
-                    if(craftman.password!=OldPwd)
+                    if(!PasswordTool.Check(craftman.password, OldPwd))
                     {
                         throw new Exception("旧密码不对！");
                     }
-                    craftman.password = NewPwd;
+                    craftman.password = PasswordTool.Hash(NewPwd);
                     db.SaveChanges();
                 }
             }
@@ -516,6 +521,8 @@ namespace CommunityBackend.Controllers
                 {
                     var craftman = db.GetCraftman(phonenum);
                     var order =db.GetRepairOrder(OrderID);
+                    if (order.Status != RepairOrderStatus.ForConfirm)
+                        throw new Exception("订单只有在等待确认状态，才能接受或拒绝。");
                     
                     var user = db.Users.Find(order.UserID);
                     if (YesOrNo)

@@ -230,6 +230,13 @@ namespace CommunityBackend.Controllers
             }
         }
 
-
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

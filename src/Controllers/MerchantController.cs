@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Web;
 using System.Web.Http;
 
 namespace CommunityBackend.Controllers
@@ -54,9 +55,13 @@ namespace CommunityBackend.Controllers
             }
         }
 
-        [HttpGet]
-        public object Register(string phonenum, string pwd, string nickname, int ServiceTypeID)
+        /// <summary>
+        /// The password comes in the form (pwd), not in the URL.
+        /// </summary>
+        [HttpPost]
+        public object Register(string phonenum, string nickname, int ServiceTypeID)
         {
+            string pwd = ((HttpContextBase)Request.Properties["MS_HttpContext"]).Request.Form["pwd"];
             try
             {
                 using (CommunityEntities entity = new CommunityEntities())
@@ -69,7 +74,7 @@ namespace CommunityBackend.Controllers
                     entity.Merchants.Add(new Merchant()
                     {
                         phonenumber = phonenum,
-                        password = pwd,
+                        password = PasswordTool.Hash(pwd),
                         nickname = nickname,
                         ServiceTypeID = ServiceTypeID,
                         HeadImgExtName = headTool.GetExtionName(phonenum),
@@ -92,15 +97,19 @@ namespace CommunityBackend.Controllers
             }
         }
 
-        [HttpGet]
-        public ReturnMsg Login(string phonenum, string pwd, int PhoneType)
+        /// <summary>
+        /// The password comes in the form (pwd), not in the URL.
+        /// </summary>
+        [HttpPost]
+        public ReturnMsg Login(string phonenum, int PhoneType)
         {
+            string pwd = ((HttpContextBase)Request.Properties["MS_HttpContext"]).Request.Form["pwd"];
             try
             {
                 using (CommunityEntities entity = new CommunityEntities())
                 {
-                    var merchant = entity.Merchants.Where(m => m.phonenumber == phonenum && m.password == pwd).FirstOrDefault();
-                    if (merchant != null)
+                    var merchant = entity.Merchants.Where(m => m.phonenumber == phonenum).FirstOrDefault();
+                    if (merchant != null && PasswordTool.Check(merchant.password, pwd))
                     {
                         merchant.PhoneTypeByLogin = (OSType)PhoneType;
                         entity.SaveChanges();
@@ -165,8 +174,8 @@ namespace CommunityBackend.Controllers
                     switch(item)
                     {
                         case "pwd":
-                            merchant.password = value;
-                            break;
+                            // A new password needs the old one: ChangePwd.
+                            return new ReturnMsg() { Code = 0, Message = "请用修改密码接口修改密码" };
                         case "nickname":
                             merchant.nickname = value;
                             break;
@@ -373,17 +382,22 @@ namespace CommunityBackend.Controllers
             }
         }
 
-        [HttpGet]
-        public ReturnMsg ChangePwd(string phonenum, string OldPwd, string NewPwd)
+        /// <summary>
+        /// The passwords come in the form (OldPwd, NewPwd), not in the URL.
+        /// </summary>
+        [HttpPost]
+        public ReturnMsg ChangePwd(string phonenum)
         {
+            HttpRequestBase request = ((HttpContextBase)Request.Properties["MS_HttpContext"]).Request;
+            string OldPwd = request.Form["OldPwd"], NewPwd = request.Form["NewPwd"];
             try
             {
                 using (CommunityEntities entity = new CommunityEntities())
                 {
                     Merchant m = entity.GetMerchant(phonenum);
-                    if (m.password != OldPwd)
+                    if (!PasswordTool.Check(m.password, OldPwd))
                         throw new Exception("旧密码不对！");
-                    m.password = NewPwd;
+                    m.password = PasswordTool.Hash(NewPwd);
                     entity.SaveChanges();
                     return ReturnMsg.OKMsg;
                 }

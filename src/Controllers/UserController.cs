@@ -75,8 +75,8 @@ namespace CommunityBackend.Controllers
             {
                 using (var Content = new CommunityEntities())
                 {
-                    var merchantQ = Content.Merchants.Where(m => m.StoreName.Contains(keyword)).Take(Count);
-                    var wareQ = Content.Wares.Where(w => w.WareName.Contains(keyword)).Take(Count);
+                    var merchantQ = Content.Merchants.Where(m => m.StoreName.Contains(keyword)).OrderByDescending(m => m.MerchantID).Take(Count);
+                    var wareQ = Content.Wares.Where(w => w.WareName.Contains(keyword)).OrderByDescending(w => w.WareID).Take(Count);
                     return new
                     {
                         Code = 1,
@@ -322,7 +322,6 @@ namespace CommunityBackend.Controllers
                     User user = new User()
                     {
                         phonenumber = phonenum,
-                        password = phonenum,
                         nickname = nickName,
                         communityID = CommunityID,
                         address = Address,
@@ -369,6 +368,10 @@ namespace CommunityBackend.Controllers
             int communityID = 1;//默认为国庆一
             try
             {
+                if (!IdentifyService.Instance().Check(phonenum, idencode))
+                {
+                    throw new Exception("验证码未通过!");
+                }
                 using (CommunityEntities Content = new CommunityEntities())
                 {
                     if (Content.Users.Where(u => u.phonenumber == phonenum).FirstOrDefault() != null)
@@ -435,13 +438,17 @@ namespace CommunityBackend.Controllers
         /// 常规登录
         /// </summary>
         /// <param name="phonenum">手机号</param>
-        /// <param name="IdenCode">密码</param>
+        /// <param name="IdenCode">验证码</param>
         /// <returns></returns>
         [HttpGet]
         public ReturnMsg Login(string phonenum, string IdenCode, int PhoneType)
         {
             try
             {
+                if (!IdentifyService.Instance().Check(phonenum, IdenCode))
+                {
+                    throw new Exception("验证码未通过!");
+                }
                 using (CommunityEntities Content = new CommunityEntities())
                 {
                     var user = Content.Users.Where(u => u.phonenumber == phonenum).FirstOrDefault();
@@ -711,19 +718,20 @@ namespace CommunityBackend.Controllers
         /// 修改密码
         /// </summary>
         /// <param name="phonenum"></param>
-        /// <param name="OldPwd"></param>
-        /// <param name="NewPwd"></param>
+        /// <remarks>旧密码和新密码在表单中（OldPwd、NewPwd），不在URL中</remarks>
         /// <returns></returns>
-        [HttpGet]
-        public ReturnMsg ChangePwd(string phonenum, string OldPwd, string NewPwd)
+        [HttpPost]
+        public ReturnMsg ChangePwd(string phonenum)
         {
+            var Request = ((HttpContextBase)base.Request.Properties["MS_HttpContext"]).Request;
+            string OldPwd = Request.Form["OldPwd"], NewPwd = Request.Form["NewPwd"];
             try
             {
                 using (CommunityEntities Content = new CommunityEntities())
                 {
                     User user = Content.GetUser(phonenum);
-                    if (user.password != OldPwd) throw new Exception("旧密码不对！");
-                    user.password = NewPwd;
+                    if (!PasswordTool.Check(user.password, OldPwd)) throw new Exception("旧密码不对！");
+                    user.password = PasswordTool.Hash(NewPwd);
                     Content.SaveChanges();
                 }
             }

@@ -45,6 +45,7 @@ namespace CommunityBackend.Models
         /// </summary>
         [Display(Name="密码")]
         [StringLength(50)]
+        [Newtonsoft.Json.JsonIgnore]
         public string password { get; set; }
 
         /// <summary>

@@ -46,6 +46,7 @@ namespace CommunityBackend.Models
         /// </summary>
         [Display(Name = "密码")]
         [StringLength(50)]
+        [JsonIgnore]
         public string password { get; set; }
 
         /// <summary>

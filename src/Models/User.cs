@@ -82,6 +82,7 @@ namespace CommunityBackend.Models
         /// </summary>
         [StringLength(50)]
         [Display(Name = "密码")]
+        [JsonIgnore]
         public string password { get; set; }
 
         /// <summary>
