@@ -36,12 +36,12 @@ namespace CommunityBackend.Tests
             }
         }
 
-        static JObject PostWithImages(string path, string title, int forum)
+        static JObject PostWithImages(string path, string title, int forum, string secondName = "b.jpg")
         {
             var files = new Dictionary<string, KeyValuePair<string, byte[]>>
             {
                 { "img0", new KeyValuePair<string, byte[]>("a.png", png) },
-                { "img1", new KeyValuePair<string, byte[]>("b.jpg", jpg) }
+                { "img1", new KeyValuePair<string, byte[]>(secondName, jpg) }
             };
             return JObject.Parse(WebHost.SendMultipart(path, new NameValueCollection { { "Title", title }, { "Content", "正文" }, { "ForumID", forum.ToString() } }, files, null).Body);
         }
@@ -63,6 +63,10 @@ namespace CommunityBackend.Tests
                 Assert.Equal("0.png", (string)WebHost.Get("api/BBS/Detail/" + post.BBSPostID)["BBSPost"]["Img0FileName"]);
             }
             Assert.Equal("用户不存在!", (string)PostWithImages("api/BBS/post/13660019999", "无人", 3)["Message"]);
+
+            Assert.Equal("提交的文件不是图片:b.aspx", (string)PostWithImages("api/BBS/post/13660010001", "页面贴", 3, "b.aspx")["Message"]);
+            int id = WebHost.Db().BBSPosts.Single(p => p.Title == "页面贴").BBSPostID;
+            Assert.False(Directory.Exists(Path.Combine(WebHost.Root, "Content/BBSImage", id.ToString())));
         }
 
         [Fact]
@@ -82,6 +86,10 @@ namespace CommunityBackend.Tests
                 Assert.Equal("1.jpg", (string)WebHost.Get("api/CraftBBS/Detail/" + post.CraftBBSPostID)["Detail"]["Img1FileName"]);
             }
             Assert.Equal("手艺人不存在!", (string)PostWithImages("api/CraftBBS/post/13660029999", "无人", 2)["Message"]);
+
+            Assert.Equal("提交的文件不是图片:b.aspx", (string)PostWithImages("api/CraftBBS/post/13660020001", "匠人页面", 2, "b.aspx")["Message"]);
+            int id = WebHost.Db().CraftBBSPosts.Single(p => p.Title == "匠人页面").CraftBBSPostID;
+            Assert.False(Directory.Exists(Path.Combine(WebHost.Root, "Content/CraftBBSImage", id.ToString())));
         }
 
         [Fact]

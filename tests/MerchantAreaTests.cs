@@ -53,6 +53,14 @@ namespace CommunityBackend.Tests
             var found = browser.Get("merchant/Wares/Search?kword=" + System.Web.HttpUtility.UrlEncode("台灯")).Body;
             int id = int.Parse(System.Text.RegularExpressions.Regex.Match(found, "Wares/Details/([0-9]+)").Groups[1].Value);
             Assert.Contains("/Content/Ware/" + id + "/4.png", browser.Get("merchant/Wares/Details/" + id).Body);
+
+            files["Img"] = new KeyValuePair<string, byte[]>("Img.svg", System.Text.Encoding.ASCII.GetBytes("<svg xmlns=\"http://www.w3.org/2000/svg\"/>"));
+            var refused = browser.Submit("merchant/Wares/Create", "merchant/Wares/Create", new NameValueCollection
+            {
+                { "WareName", "矢量台灯" }, { "WareTypeID", "4" }, { "MarketPrice", "30" }, { "SpecialPrice", "25" }
+            }, files);
+            Assert.Null(refused.Location);
+            Assert.Contains("提交的文件不是图片:Img.svg", refused.Body);
         }
     }
 }

@@ -157,6 +157,9 @@ namespace CommunityBackend.Tests
             Assert.Equal(1, (int)WebHost.Post("api/User/RegForQQ", form)["Code"]);
             Assert.True(File.Exists(Path.Combine(WebHost.Root, "Content/UserHead/13610000109.png")));
             Assert.Equal("此OpenID已注册", (string)WebHost.Post("api/User/RegForQQ", form)["Message"]);
+            var page = new NameValueCollection { { "openid", "QQ8A110" }, { "nickname", "页面" }, { "phonenum", "13610000110" }, { "CommunityID", "1" }, { "Address", "二号楼" }, { "HeadImgURL", new Uri(Path.Combine(WebHost.Root, "Global.asax")).AbsoluteUri } };
+            Assert.Equal("此格式不支持！", (string)WebHost.Post("api/User/RegForQQ", page)["Message"]);
+            Assert.Empty(Directory.GetFiles(Path.Combine(WebHost.Root, "Content/UserHead"), "13610000110*"));
 
             var login = WebHost.Get("api/User/LoginByQQ/QQ8A109/1");
             Assert.Equal(new[] { "13610000109", "企鹅", ".png" }, new[] { (string)login["User"]["phonenumber"], (string)login["User"]["nickname"], (string)login["User"]["HeadImgExtName"] });

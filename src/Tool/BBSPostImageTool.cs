@@ -12,6 +12,12 @@ namespace CommunityBackend.Tool
         static String PostImageBasePath;
 
         static String PostImageBaseFolder;
+
+        /// <summary>
+        /// 可保存的图片后缀名
+        /// </summary>
+        static readonly String[] ImageExtNames = { ".jpg", ".jpeg", ".png", ".gif", ".bmp" };
+
         static BBSPostImageTool()
         {
             PostImageBaseFolder = "/Content/BBSImage";
@@ -37,6 +43,14 @@ namespace CommunityBackend.Tool
             if (files.Count == 0)
             {
                 return;
+            }
+
+            for (int i = 0; i < files.Count && i < 9; i++)
+            {
+                if (files[i].FileName != "")
+                {
+                    CheckImageFile(files[i]);
+                }
             }
 
             String PostPath = GetPostPath(post); 
@@ -137,6 +151,17 @@ namespace CommunityBackend.Tool
             
         }
 
+        /// <summary>
+        /// 后缀名不是图片的后缀名时抛出异常
+        /// </summary>
+        public static void CheckImageFile(HttpPostedFileBase file)
+        {
+            if (Array.IndexOf(ImageExtNames, System.IO.Path.GetExtension(file.FileName).ToLower()) < 0)
+            {
+                throw new Exception("提交的文件不是图片:" + System.IO.Path.GetFileName(file.FileName));
+            }
+        }
+
         public static String GetPostPath(BBSPost post)
         {
             return PostImageBasePath + "/" + post.BBSPostID.ToString();
@@ -187,7 +212,7 @@ namespace CommunityBackend.Tool
                     }
                     else
                     {
-                        return new MvcHtmlString("<img src=" + GetImageURL(post, 1) +  " />");
+                        return new MvcHtmlString("<img src=\"" + HttpUtility.HtmlAttributeEncode(GetImageURL(post, 1)) + "\" />");
                     }
                     
                 case 2:
@@ -197,7 +222,7 @@ namespace CommunityBackend.Tool
                     }
                     else
                     {
-                        return new MvcHtmlString("<img src=" + GetImageURL(post, 2) + " />");
+                        return new MvcHtmlString("<img src=\"" + HttpUtility.HtmlAttributeEncode(GetImageURL(post, 2)) + "\" />");
                     }
                     
                 case 3:
@@ -207,7 +232,7 @@ namespace CommunityBackend.Tool
                     }
                     else
                     {
-                        return new MvcHtmlString("<img src=" + GetImageURL(post, 3) + " />");
+                        return new MvcHtmlString("<img src=\"" + HttpUtility.HtmlAttributeEncode(GetImageURL(post, 3)) + "\" />");
                     }
                     
                 case 4:
@@ -217,7 +242,7 @@ namespace CommunityBackend.Tool
                     }
                     else
                     {
-                        return new MvcHtmlString("<img src=" + GetImageURL(post, 4) + " />");
+                        return new MvcHtmlString("<img src=\"" + HttpUtility.HtmlAttributeEncode(GetImageURL(post, 4)) + "\" />");
                     }
                     
                 case 5:
@@ -227,7 +252,7 @@ namespace CommunityBackend.Tool
                     }
                     else
                     {
-                        return new MvcHtmlString("<img src=" + GetImageURL(post, 5) + " />");
+                        return new MvcHtmlString("<img src=\"" + HttpUtility.HtmlAttributeEncode(GetImageURL(post, 5)) + "\" />");
                     } 
                     
                 case 6:
@@ -237,7 +262,7 @@ namespace CommunityBackend.Tool
                     }
                     else
                     {
-                        return new MvcHtmlString("<img src=" + GetImageURL(post, 6) + " />");
+                        return new MvcHtmlString("<img src=\"" + HttpUtility.HtmlAttributeEncode(GetImageURL(post, 6)) + "\" />");
                     }  
                     
                 case 7:
@@ -247,7 +272,7 @@ namespace CommunityBackend.Tool
                     }
                     else
                     {
-                        return new MvcHtmlString("<img src=" + GetImageURL(post, 7) + " />");
+                        return new MvcHtmlString("<img src=\"" + HttpUtility.HtmlAttributeEncode(GetImageURL(post, 7)) + "\" />");
                     } 
                     
                 case 8:
@@ -257,7 +282,7 @@ namespace CommunityBackend.Tool
                     }
                     else
                     {
-                        return new MvcHtmlString("<img src=" + GetImageURL(post, 8) + " />");
+                        return new MvcHtmlString("<img src=\"" + HttpUtility.HtmlAttributeEncode(GetImageURL(post, 8)) + "\" />");
                     }
                     
                 default:
@@ -267,7 +292,7 @@ namespace CommunityBackend.Tool
                     }
                     else
                     {
-                        return new MvcHtmlString("<img src=" + GetImageURL(post, 0) + " />");
+                        return new MvcHtmlString("<img src=\"" + HttpUtility.HtmlAttributeEncode(GetImageURL(post, 0)) + "\" />");
                     }
                     
             }

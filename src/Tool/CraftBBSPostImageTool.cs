@@ -36,12 +36,21 @@ namespace CommunityBackend.Tool
 
         /// <summary>
         /// 保存上传的图片(前9个文件, 空文件跳过), 并设置贴子的图片文件名. 贴子须已保存(有标识).
+        /// 其中有不是图片的文件时抛出异常, 不保存任何文件.
         /// </summary>
         public static void SaveAs(HttpFileCollectionBase files, CraftBBSPost post)
         {
             if (files.Count == 0)
             {
                 return;
+            }
+
+            for (int i = 0; i < files.Count && i < MaxImageCount; i++)
+            {
+                if (files[i].FileName != "")
+                {
+                    BBSPostImageTool.CheckImageFile(files[i]);
+                }
             }
 
             String PostPath = GetPostPath(post);

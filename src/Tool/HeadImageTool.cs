@@ -27,6 +27,11 @@ namespace CommunityBackend.Tool
 
         public void SaveAs(String ImageUrl, String phonenum)
         {
+            String ext = System.IO.Path.GetExtension(ImageUrl).ToLower();
+            if (ext != "" && !Settings.Default.HeadImgFormats.Contains(ext))
+            {
+                throw new Exception("此格式不支持！");
+            }
             if (System.IO.Directory.Exists(HeadPath))
             {
                 ClearHeadImage(phonenum);
@@ -35,7 +40,6 @@ namespace CommunityBackend.Tool
             {
                 System.IO.Directory.CreateDirectory(HeadPath);
             }
-            String ext = System.IO.Path.GetExtension(ImageUrl).ToLower();
             String fnFullname = HeadPath + "/" + phonenum + ext;
             if (System.IO.File.Exists(fnFullname))
             {
@@ -50,6 +54,11 @@ namespace CommunityBackend.Tool
 
         public void SaveAs(HttpPostedFile file, String phonenum)
         {
+            String ext = System.IO.Path.GetExtension(file.FileName).ToLower();
+            if (!Settings.Default.HeadImgFormats.Contains(ext))
+            {
+                throw new Exception("此格式不支持！");
+            }
             if (System.IO.Directory.Exists(HeadPath))
             {
                 ClearHeadImage(phonenum);
@@ -58,7 +67,6 @@ namespace CommunityBackend.Tool
             {
                 System.IO.Directory.CreateDirectory(HeadPath);
             }
-            String ext = System.IO.Path.GetExtension(file.FileName).ToLower();
             String fnFullname = HeadPath + "/" + phonenum + ext;
             if (System.IO.File.Exists(fnFullname))
             {
@@ -69,6 +77,11 @@ namespace CommunityBackend.Tool
 
         public void SaveAs(HttpPostedFileBase file, String phonenum)
         {
+            String ext = System.IO.Path.GetExtension(file.FileName).ToLower();
+            if (!Settings.Default.HeadImgFormats.Contains(ext))
+            {
+                throw new Exception("此格式不支持！");
+            }
             if (System.IO.Directory.Exists(HeadPath))
             {
                 ClearHeadImage(phonenum);
@@ -77,7 +90,6 @@ namespace CommunityBackend.Tool
             {
                 System.IO.Directory.CreateDirectory(HeadPath);
             }
-            String ext = System.IO.Path.GetExtension(file.FileName).ToLower();
             String fnFullname = HeadPath + "/" + phonenum + ext;
             if (System.IO.File.Exists(fnFullname))
             {

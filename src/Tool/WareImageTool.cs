@@ -11,6 +11,8 @@ namespace CommunityBackend.Tool
         //商品图片的后缀名为货号.后缀名
         private static string WareImagePath;
         private static string WareImageFolder;
+        //可保存的图片类型(不含可带脚本的svg)
+        private static readonly string[] ImageMimeTypes = { "image/jpeg", "image/png", "image/gif", "image/bmp" };
         static WareImageTool()
         {
             WareImageFolder = "/Content/Ware";
@@ -93,7 +95,7 @@ namespace CommunityBackend.Tool
         private static void CheckImageFile(HttpPostedFileBase file)
         {
             string mime = MimeMapping.GetMimeMapping(file.FileName);
-            if (mime == null || !mime.StartsWith("image/", StringComparison.OrdinalIgnoreCase))
+            if (Array.IndexOf(ImageMimeTypes, mime) < 0)
             {
                 throw new Exception("提交的文件不是图片:" + Path.GetFileName(file.FileName));
             }
