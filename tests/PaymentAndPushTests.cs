@@ -258,6 +258,7 @@ namespace CommunityBackend.Tests
                 { "Title", "停水通知" }, { "Content", "明天停水" }, { "UserPhonenum", "13650000061" }, { "CraftPhonenum", "13650000063" }, { "MerPhonenum", "13650000064" }
             });
             Assert.Equal("明天停水", (string)Pushes("USER", user).Last()["payload"]["body"]["text"]);
+            Assert.Equal("go_app", (string)Pushes("USER", user).Last()["payload"]["body"]["after_open"]);
             Assert.Equal("功夫人 - 系统消息", (string)Pushes("CRAFTMAN", craftman).Single()["payload"]["aps"]["alert"]);
             Assert.Equal("停水通知\n\n明天停水", (string)Pushes("MERCHANT", merchant).Last()["description"]);
         }

@@ -39,7 +39,7 @@ namespace CommunityBackend.Tool
             uMengPost.thirdparty_id = "RepairOrder";
 
             //推送描述
-            uMengPost.description = "预定成功:" + Repairer.nickname;
+            uMengPost.description = (YesOrNo ? "预定成功:" : "预定失败:") + Repairer.nickname;
             //是否正式环境
             uMengPost.production_mode = "false";
 
@@ -472,7 +472,7 @@ namespace CommunityBackend.Tool
                 pfa.body.title = msg.Title;
                 pfa.body.text = msg.Content;
                 //打开应用
-                pfa.body.after_open = "go_activity";
+                pfa.body.after_open = "go_app";
                 return pfa;
             }
             else if (PhoneTypeByLogin == OSType.iOS)
@@ -533,7 +533,7 @@ namespace CommunityBackend.Tool
                 {
                     aps = new ApsContent()
                 };
-                pfi.aps.alert = "功夫人 - 系统消息";
+                pfi.aps.alert = "功夫人 - 有新的维修单";
                 return pfi;
             }
             throw new Exception("不支付推送的机型");
