@@ -1,4 +1,6 @@
 using System.Collections.Specialized;
+using System.Net;
+using System.Threading;
 using Xunit;
 
 namespace CommunityBackend.Tests
@@ -59,6 +61,46 @@ namespace CommunityBackend.Tests
             Assert.Equal(0, (int)WebHost.Get("api/Merchant/Login/13911110004/pw5/0")["Code"]);
             Assert.Equal(1, (int)WebHost.Get("api/Merchant/Login/13911110004/pw4/0")["Code"]);
             Assert.Equal("新店", (string)WebHost.Get("api/Merchant/13911110004")["Merchant"]["nickname"]);
+        }
+    }
+
+    /// <summary>
+    /// Identify codes while the SMS gateway on 127.0.0.1:8091 answers 202 Accepted, on connections
+    /// it keeps open.
+    /// </summary>
+    public class SmsGatewayNotOkTests
+    {
+        [Fact]
+        public void EverySendFailsAtOnce()
+        {
+            var gateway = new HttpListener();
+            gateway.Prefixes.Add("http://127.0.0.1:8091/");
+            gateway.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = gateway.GetContext();
+                        context.Response.StatusCode = 202;
+                        context.Response.ContentLength64 = 0;
+                        context.Response.Close();
+                    }
+                }
+                catch (System.Exception) { }
+            }) { IsBackground = true }.Start();
+            try
+            {
+                foreach (var phone in new[] { "13811110011", "13811110012", "13811110013" })
+                {
+                    Assert.Equal("验证码服务出错!", (string)WebHost.Get("api/Identify/" + phone)["Message"]);
+                }
+            }
+            finally
+            {
+                gateway.Stop();
+            }
         }
     }
 }

@@ -40,6 +40,7 @@ namespace CommunityBackend.Tests
         public void Dispose()
         {
             gateway.Kill();
+            gateway.WaitForExit();
         }
     }
 }

@@ -171,15 +171,17 @@ namespace CommunityBackend.Tool
             requestStream.Close();
 
             // 发送POST数据请求服务器
-            HttpWebResponse HttpWResp = (HttpWebResponse)myRequest.GetResponse();
-            if (HttpWResp.StatusCode != HttpStatusCode.OK)
+            string returnStr;
+            using (HttpWebResponse HttpWResp = (HttpWebResponse)myRequest.GetResponse())
             {
-                throw QuameRioException.IdentifyServFailException;
-            }
+                if (HttpWResp.StatusCode != HttpStatusCode.OK)
+                {
+                    throw QuameRioException.IdentifyServFailException;
+                }
 
-            Stream myResponseStream = HttpWResp.GetResponseStream();
-            string returnStr = new StreamReader(myResponseStream, Encoding.UTF8).ReadToEnd();
-            HttpWResp.Close();
+                Stream myResponseStream = HttpWResp.GetResponseStream();
+                returnStr = new StreamReader(myResponseStream, Encoding.UTF8).ReadToEnd();
+            }
             String[] reqInfo = returnStr.Split(new char[]{',', '\n'});
             int status = int.Parse(reqInfo[1]);
             switch (status)
