@@ -86,6 +86,10 @@ namespace CommunityBackend.Tests
                 id = db.Advarts.Single(a => a.Title == "横幅广告").AdvartID;
             }
             Assert.Contains("<img src=\"/Content/Advart/" + id + ".png\"", browser.Get("Advarts/Details/" + id).Body);
+
+            browser.Submit("Advarts/Create", "Advarts/Create", new NameValueCollection { { "Title", "脚本广告" }, { "MerchantID", "3" } },
+                new Dictionary<string, KeyValuePair<string, byte[]>> { { "Banner", new KeyValuePair<string, byte[]>("banner.aspx", new byte[] { 60, 37 }) } });
+            Assert.Empty(System.IO.Directory.GetFiles(System.IO.Path.Combine(WebHost.Root, "Content/Advart"), "*.aspx"));
         }
 
         [Fact]

@@ -280,6 +280,8 @@ namespace CommunityBackend.Tool
 
         public static void SaveAs(System.Web.HttpPostedFileBase file, Models.Advart ad)
         {
+            // 有后缀名时只保存图片
+            if (System.IO.Path.GetExtension(file.FileName) != "") BBSPostImageTool.CheckImageFile(file);
             if (!System.IO.Directory.Exists(ImagePath))
             {
                 System.IO.Directory.CreateDirectory(ImagePath);

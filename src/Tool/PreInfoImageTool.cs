@@ -41,6 +41,8 @@ namespace CommunityBackend.Tool
         /// </summary>
         public static void SaveAs(HttpPostedFileBase file, PreInfo p)
         {
+            // 有后缀名时只保存图片
+            if (System.IO.Path.GetExtension(file.FileName) != "") BBSPostImageTool.CheckImageFile(file);
             if (System.IO.Directory.Exists(ImagePath))
             {
                 Delete(p);
