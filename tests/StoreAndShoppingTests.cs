@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using CommunityBackend.Models;
@@ -50,6 +52,48 @@ namespace CommunityBackend.Tests
                 Assert.Equal(wares, Ids(WebHost.Get("api/Ware/Search/商品" + at)["Wares"], "WareID"));
                 Assert.Empty(WebHost.Get("api/User/GetStores/13800000123?lon=0&lat=0")["Stores"]);
             }
+        }
+
+        [Fact]
+        public void NearbyStoresKeepTheDistancesOfTheirOwnCaller()
+        {
+            var mall = new Mall();
+            mall.AddMerchant(new Merchant { phonenumber = "13620000031", longitude = 10, latitude = 10 });
+            mall.AddMerchant(new Merchant { phonenumber = "13620000032", longitude = 10.002, latitude = 10 });
+
+            var fromWest = mall.TakeNearMerchants(9.999, 10);
+            mall.TakeNearMerchants(10.003, 10);
+            Assert.Equal(new[] { "13620000031", "13620000032" }, fromWest.Select(m => m.phonenumber));
+            Assert.True(fromWest[0].distance < fromWest[1].distance);
+        }
+
+        [Fact]
+        public void RecommendedWaresAreTheLatestRecommendedFirstUpToTheCount()
+        {
+            Assert.Equal(1, (int)WebHost.Get("api/Merchant/Reg/13620000041/pw/荐店/1")["Code"]);
+            int merchant;
+            int[] ids;
+            using (var db = WebHost.Db())
+            {
+                merchant = db.GetMerchant("13620000041").MerchantID;
+                var wares = Enumerable.Range(0, 4).Select(i => new Ware { MerchantID = merchant, WareTypeID = 1, WareName = "荐" + i, AddDate = DateTime.Now.AddDays(i) }).ToList();
+                wares.ForEach(w => db.Wares.Add(w));
+                db.SaveChanges();
+                ids = wares.Select(w => w.WareID).ToArray();
+            }
+
+            // The merchant recommends the second, the first and the third ware, in that order; the
+            // newest ware stays unrecommended.
+            var browser = new Browser();
+            browser.Submit("merchant/Account/Login", "merchant/Account/Login", new NameValueCollection { { "phonenumber", "13620000041" }, { "Password", "pw" } });
+            var pictures = new[] { "Img", "Img0", "Img1", "Img2", "Img3", "Img4" }.ToDictionary(n => n, n => new KeyValuePair<string, byte[]>(n + ".png", new byte[] { 137, 80, 78, 71 }));
+            foreach (int id in new[] { ids[1], ids[0], ids[2] })
+            {
+                var fields = new NameValueCollection { { "WareID", id.ToString() }, { "WareName", "荐" }, { "WareTypeID", "1" }, { "MarketPrice", "1" }, { "SpecialPrice", "1" }, { "Recommended", "true" } };
+                Assert.Equal("/merchant/Wares", browser.Submit("merchant/Wares/Edit/" + id, "merchant/Wares/Edit/" + id, fields, pictures).Location);
+            }
+
+            Assert.Equal(new[] { ids[2], ids[0], ids[1] }, Ids(WebHost.Get("api/Store/RecommendedWares/" + merchant + "?Count=3")["Obj"], "WareID"));
         }
 
         [Fact]

@@ -12,8 +12,7 @@ namespace CommunityBackend.Models
     public class Mall
     {
         /// <summary>
-        /// Guards MerchantDict, but only ReplaceMerchant and GetMerchantFromDict take it; the other
-        /// members read or write the dictionary without it.
+        /// Guards MerchantDict: every member that reads, writes or enumerates the dictionary takes it.
         /// </summary>
         private object Dictlock = new object();
 
@@ -41,15 +40,15 @@ namespace CommunityBackend.Models
         /// <param name="newm"></param>
         public void ReplaceMerchant(Merchant newm)
         {
-            // Only merchants already open are swapped; for anyone else the call does nothing.
-            if(IsWorking(newm.phonenumber))
+            // Only merchants already open are swapped; for anyone else the call does nothing. The
+            // check, the lookup and the swap hold the lock together, so a merchant leaving in
+            // between cannot make the lookup throw.
+            lock(Dictlock)
             {
-                // Throws MerchantNotOpenForPreorderException if the merchant is removed between
-                // the check above and this lookup.
-                Merchant Oldm = GetMerchantFromDict(newm.phonenumber);
-
-                lock(Dictlock)
+                if(IsWorking(newm.phonenumber))
                 {
+                    Merchant Oldm = GetMerchantFromDict(newm.phonenumber);
+
                     MerchantDict.Remove(Oldm.phonenumber);
                     // Keyed by phone number, which is also the old key, so the swap keeps one
                     // entry per phone.
@@ -77,9 +76,12 @@ namespace CommunityBackend.Models
         {
             // A merchant already open keeps the existing object; the new one is ignored, so use
             // ReplaceMerchant to refresh data.
-            if (!IsWorking(m.phonenumber))
+            lock (Dictlock)
             {
-                MerchantDict.Add(m.phonenumber,m);
+                if (!IsWorking(m.phonenumber))
+                {
+                    MerchantDict.Add(m.phonenumber,m);
+                }
             }
         }
 
@@ -90,7 +92,10 @@ namespace CommunityBackend.Models
         public void ExitFromWork(string phonenum)
         {
             // Removing a phone that is not present is a no-op.
-            MerchantDict.Remove(phonenum);
+            lock (Dictlock)
+            {
+                MerchantDict.Remove(phonenum);
+            }
         }
 
         /// <summary>
@@ -100,7 +105,10 @@ namespace CommunityBackend.Models
         /// <returns></returns>
         public bool IsWorking(string Merphone)
         {
-            return MerchantDict.ContainsKey(Merphone);
+            lock (Dictlock)
+            {
+                return MerchantDict.ContainsKey(Merphone);
+            }
         }
 
         /// <summary>
@@ -110,17 +118,21 @@ namespace CommunityBackend.Models
         {
             List<Merchant> merchants = new List<Merchant>();
 
-            foreach (Merchant m in MerchantDict.Values)
+            lock (Dictlock)
             {
-                // Stores the distance on the shared Merchant object itself, so concurrent callers
-                // from other positions overwrite each other's value before the sort reads it.
-                m.distance = GeoTool.GetDistance(lon, lat, m);
+                foreach (Merchant open in MerchantDict.Values)
+                {
+                    // The distance is stored on this call's own copy of the merchant, so callers
+                    // from other positions cannot overwrite it before the sort or the reply reads it.
+                    Merchant m = open.Clone();
+                    m.distance = GeoTool.GetDistance(lon, lat, m);
 
-                // Merchants exactly at the radius are kept.
-                if (m.distance > NearRadius)
-                    continue;
+                    // Merchants exactly at the radius are kept.
+                    if (m.distance > NearRadius)
+                        continue;
 
-                merchants.Add(m);
+                    merchants.Add(m);
+                }
             }
 
             //排序
@@ -147,18 +159,21 @@ namespace CommunityBackend.Models
         {
             List<KeyValuePair<double, Merchant>> MDict = new List<KeyValuePair<double, Merchant>>();
 
-            foreach (Merchant m in MerchantDict.Values)
+            lock (Dictlock)
             {
-                // Distance is kept in the pair rather than on the merchant, so this search does
-                // not touch Merchant.distance.
-                double dbDist = GeoTool.GetDistance(lon, lat, m);
+                foreach (Merchant m in MerchantDict.Values)
+                {
+                    // Distance is kept in the pair rather than on the merchant, so this search does
+                    // not touch Merchant.distance.
+                    double dbDist = GeoTool.GetDistance(lon, lat, m);
 
-                if (dbDist > StoreSearchRadius)
-                    continue;
+                    if (dbDist > StoreSearchRadius)
+                        continue;
 
-                //名字不为空，并包含了关键词
-                if (m.StoreName != null && m.StoreName.Contains(keyword))
-                    MDict.Add(new KeyValuePair<double, Merchant>(dbDist, m));
+                    //名字不为空，并包含了关键词
+                    if (m.StoreName != null && m.StoreName.Contains(keyword))
+                        MDict.Add(new KeyValuePair<double, Merchant>(dbDist, m));
+                }
             }
 
             // OrderBy is stable, so merchants at equal distance keep dictionary order.

@@ -185,6 +185,14 @@ namespace CommunityBackend.Models
 
             RateCnt++;
         }
+
+        /// <summary>
+        /// A copy of this merchant for one caller of the halls to store its own distance on.
+        /// </summary>
+        public Merchant Clone()
+        {
+            return (Merchant)MemberwiseClone();
+        }
     }
 
     public static class MerchantExtend

@@ -115,7 +115,8 @@ namespace CommunityBackend.Models
 
         /// <summary>
         /// 提取附近的服务. A ServiceTypeID of 0 means any type; a range of 0 means no radius.
-        /// Each merchant's distance to the position is stored on it for sorting.
+        /// Each merchant's distance to the position is stored on this call's own copy of it for
+        /// sorting, so callers from other positions cannot overwrite it.
         /// </summary>
         public List<Merchant> TakeNearServices(int ServiceTypeID, double lon, double lat, int range)
         {
@@ -123,11 +124,12 @@ namespace CommunityBackend.Models
 
             lock (Dictlock)
             {
-                foreach (Merchant m in MerchantDict.Values)
+                foreach (Merchant open in MerchantDict.Values)
                 {
-                    if (ServiceTypeID != 0 && m.ServiceTypeID != ServiceTypeID)
+                    if (ServiceTypeID != 0 && open.ServiceTypeID != ServiceTypeID)
                         continue;
 
+                    Merchant m = open.Clone();
                     m.distance = GeoTool.GetDistance(lon, lat, m);
 
                     if (range != 0 && m.distance > range)

@@ -61,7 +61,7 @@ namespace CommunityBackend.Models
         /// 推荐日期
         /// </summary>
         [Display(Name = "推荐日期")]
-        public bool RecommendDate { get; set; }
+        public DateTime? RecommendDate { get; set; }
 
         /// <summary>
         /// 添加日期
@@ -308,19 +308,19 @@ namespace CommunityBackend.Models
                 query = query.Where(w => w.WareTypeID == WareTypeID.Value);
             }
 
-            // Take runs before the recommended filter below. With Recommend set, the result is the
-            // recommended wares among the first Count rows, so it can hold fewer than Count items.
-            if (Count != null)
-                query = query.Take(Count.Value);
-
             //如果是只是推荐的商品
             if (Recommend == true)
             {
                 query = query.Where(w => w.Recommended == true);
                 // This ordering comes last, so when Recommend is true it overrides both sort
-                // options.
+                // options: the latest recommended first.
                 query = query.OrderByDescending(s => s.RecommendDate);
             }
+
+            // Take runs after the recommended filter, so with Recommend set it counts recommended
+            // wares only.
+            if (Count != null)
+                query = query.Take(Count.Value);
 
             return query.ToList();
         }

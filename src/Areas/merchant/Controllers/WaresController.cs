@@ -104,6 +104,8 @@ namespace CommunityBackend.Areas.merchant.Controllers
                 {
                     ware.MerchantID = GetCurrentMerchant().MerchantID;
                     ware.AddDate = DateTime.Now;
+                    if (ware.Recommended)
+                        ware.RecommendDate = ware.AddDate;
                     // The first SaveChanges assigns WareID so the image tool can use it; the scope
                     // rolls back the insert if saving images fails.
                     using (TransactionScope ts = new TransactionScope())
@@ -164,6 +166,9 @@ namespace CommunityBackend.Areas.merchant.Controllers
                     // keep their current values.
                     Ware dbWare = db.Wares.Where(w => w.WareID == ware.WareID && w.MerchantID == CurMerchant.MerchantID).FirstOrDefault();
                     dbWare.WareTypeID = ware.WareTypeID;
+                    // A ware newly recommended takes the time as its recommendation date.
+                    if (ware.Recommended && !dbWare.Recommended)
+                        dbWare.RecommendDate = DateTime.Now;
                     dbWare.Recommended = ware.Recommended;
                     dbWare.WareName = ware.WareName;
                     dbWare.Brief = ware.Brief;
