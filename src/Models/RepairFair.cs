@@ -150,19 +150,19 @@ namespace CommunityBackend.Models
 
         public void AddToWork(Craftman cm, double longitude, double latitude)
         {
-            // The check runs outside the lock, so two concurrent first logins for one phone can
-            // both reach Add, and the second one throws.
-            if (!IsWorking(cm.phonenumber))
+            // The check, the Add and the position hold the lock together, so two concurrent first
+            // logins for one phone add it once.
+            lock (Dictlock)
             {
-                lock (Dictlock)
+                if (!IsWorking(cm.phonenumber))
                 {
                     CraftmanDict.Add(cm.phonenumber, cm);
                 }
-            }
 
-            //置换经纬度
-            CraftmanDict[cm.phonenumber].Worklongitude = longitude;
-            CraftmanDict[cm.phonenumber].Worklatitude = latitude;
+                //置换经纬度
+                CraftmanDict[cm.phonenumber].Worklongitude = longitude;
+                CraftmanDict[cm.phonenumber].Worklatitude = latitude;
+            }
         }
 
         /// <summary>
@@ -172,12 +172,12 @@ namespace CommunityBackend.Models
         /// <param name="newcm"></param>
         public void ReplaceCraftman(Craftman newcm)
         {
-            //不工作，直接跳出
-            if (IsWorking(newcm.phonenumber) == false)
-                return;
-
             lock (Dictlock)
             {
+                //不工作，直接跳出
+                if (IsWorking(newcm.phonenumber) == false)
+                    return;
+
                 // Old and new objects are swapped under the lock so that no order applicant list
                 // is lost.
                 Craftman oldcman = GetCraftmanFromDict(newcm.phonenumber);
@@ -228,10 +228,13 @@ namespace CommunityBackend.Models
         /// <returns></returns>
         public List<Craftman> GetOrderApplicants(int OrderID)
         {
-            // Throws RepairOrderNotInFairException once the order has left the hall.
-            RepairOrder ro = GetWaitingOrder(OrderID);
+            lock (Dictlock)
+            {
+                // Throws RepairOrderNotInFairException once the order has left the hall.
+                RepairOrder ro = GetWaitingOrder(OrderID);
 
-            return ro.Applcants.Values.ToList();
+                return ro.Applcants.Values.ToList();
+            }
         }
         #endregion
 
@@ -242,7 +245,10 @@ namespace CommunityBackend.Models
         /// <returns></returns>
         public bool IsWorking(string phonenum)
         {
-            return CraftmanDict.ContainsKey(phonenum);
+            lock (Dictlock)
+            {
+                return CraftmanDict.ContainsKey(phonenum);
+            }
         }
 
 
@@ -252,22 +258,21 @@ namespace CommunityBackend.Models
         /// <param name="OrderID"></param>
         public RepairOrder ExitFromWait(int OrderID)
         {
-            //这个有时会触发，不影响主功能
-            if (OrderDict.ContainsKey(OrderID) == false)
-                return null;
-
-            RepairOrder rof = GetWaitingOrder(OrderID);
-
-            // Clearing happens outside the lock, and craftsmen's ApplyingOrders maps still keep
-            // this order.
-            rof.Applcants.Clear();
-
             lock (Dictlock)
             {
-                OrderDict.Remove(OrderID);
-            }
+                //这个有时会触发，不影响主功能
+                if (OrderDict.ContainsKey(OrderID) == false)
+                    return null;
 
-            return rof;
+                RepairOrder rof = GetWaitingOrder(OrderID);
+
+                // Craftsmen's ApplyingOrders maps still keep this order.
+                rof.Applcants.Clear();
+
+                OrderDict.Remove(OrderID);
+
+                return rof;
+            }
         }
 
         /// <summary>
@@ -363,17 +368,17 @@ namespace CommunityBackend.Models
         /// <param name="latitude"></param>
         public List<RepairOrder> TakeNearOrders(string phonenum,double longitude, double latitude)
         {
-            // Called outside the lock; throws if the craftsman is not working.
-            Craftman cman = GetCraftmanFromDict(phonenum);
-
-            //置换经纬度
-            cman.Worklongitude = longitude;
-            cman.Worklatitude = latitude;
-
             List<RepairOrder> orders = new List<RepairOrder>();
           
             lock (Dictlock)
             {
+                // Throws if the craftsman is not working.
+                Craftman cman = GetCraftmanFromDict(phonenum);
+
+                //置换经纬度
+                cman.Worklongitude = longitude;
+                cman.Worklatitude = latitude;
+
                 foreach (RepairOrder ro in OrderDict.Values)
                 {
                     //不属于指定订单的不出
@@ -443,17 +448,25 @@ namespace CommunityBackend.Models
 
         // 计时器
         private static System.Timers.Timer timer;
+
+        /// <summary>
+        /// Guards the lazy creation of the hall and its timer, so concurrent first calls build one.
+        /// </summary>
+        private static object InstanceLock = new object();
+
         // 维修大厅(简易架构，可以使用静态字典来进行缓存)
         public static RepairFair Instance()
         {
-            // Lazy creation without a lock; a race could build two halls and two timers.
-            if (_Instance == null)
+            lock (InstanceLock)
             {
-                _Instance = new RepairFair();
-                //添加事件
-                timer = new Timer(1000 * 60 * 10);
-                timer.Elapsed += timer_Elapsed;
-                timer.Start();
+                if (_Instance == null)
+                {
+                    _Instance = new RepairFair();
+                    //添加事件
+                    timer = new Timer(1000 * 60 * 10);
+                    timer.Elapsed += timer_Elapsed;
+                    timer.Start();
+                }
             }
 
             return _Instance;
