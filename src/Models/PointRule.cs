@@ -36,6 +36,10 @@ namespace CommunityBackend.Models
         /// </summary>
         private static Dictionary<int,int> DictOfPointRule;
         /// <summary>
+        /// Guards DictOfPointRule: its load, reload and the copy handed out.
+        /// </summary>
+        private static object DictLock = new object();
+        /// <summary>
         /// 获取字典
         /// </summary>
         /// <param name="content"></param>
@@ -44,33 +48,37 @@ namespace CommunityBackend.Models
         public static Dictionary<int,int> GetDictOfPointRule(this CommunityEntities content,bool Reload = false)
         {
             // The cache is static, so it is shared across every context and request. It loads on
-            // first use or when Reload is true. The non-short-circuit | evaluates both sides,
-            // which gives the same result here.
-            if (DictOfPointRule == null | Reload)
-            {                
-                // On reload the existing dictionary is cleared and reused. Callers that hold the
-                // returned reference see the new contents.
-                if (DictOfPointRule == null)
-                {
-                    DictOfPointRule = new Dictionary<int,int>();
-                }
-                else
-                {
-                    DictOfPointRule.Clear();
+            // first use or when Reload is true, under the lock, so concurrent callers neither see
+            // it partly filled nor add to it at once. The non-short-circuit | evaluates both
+            // sides, which gives the same result here.
+            lock (DictLock)
+            {
+                if (DictOfPointRule == null | Reload)
+                {                
+                    // On reload the existing dictionary is cleared and reused.
+                    if (DictOfPointRule == null)
+                    {
+                        DictOfPointRule = new Dictionary<int,int>();
+                    }
+                    else
+                    {
+                        DictOfPointRule.Clear();
+                    }
+
+                    // This enumerates every PointRule row through the passed context.
+                    foreach (var rule in content.PointRules)
+                    {
+                        // The key is the number of consecutive sign-in days and the value is the
+                        // points earned. Two rules with the same day count make Add throw
+                        // ArgumentException. An empty table leaves the dictionary empty.
+                        DictOfPointRule.Add(rule.ContinuedSignDays,rule.GettedPoints);                    
+                    }                
                 }
 
-                // This enumerates every PointRule row through the passed context.
-                foreach (var rule in content.PointRules)
-                {
-                    // The key is the number of consecutive sign-in days and the value is the
-                    // points earned. Two rules with the same day count make Add throw
-                    // ArgumentException. An empty table leaves the dictionary empty.
-                    DictOfPointRule.Add(rule.ContinuedSignDays,rule.GettedPoints);                    
-                }                
+                // The returned dictionary is a copy taken under the lock, so a later reload does
+                // not change it while the caller reads it.
+                return new Dictionary<int,int>(DictOfPointRule);
             }
-
-            // The returned dictionary is the shared cached instance, not a copy.
-            return DictOfPointRule;
         }
     }
 }
