@@ -69,6 +69,16 @@ namespace CommunityBackend.Tests
 
             SetLastSign("13610000102", -3);
             Assert.Equal(1, (int)WebHost.Get("api/User/Sign/13610000102")["ContinuedSigh"]);
+
+            // A streak of twice the rules' count earns the last rule's points.
+            using (var db = WebHost.Db())
+            {
+                db.GetUser("13610000102").ContinuedSigh = rules.Count * 2 - 1;
+                db.SaveChanges();
+            }
+            SetLastSign("13610000102", -1);
+            var wrapped = WebHost.Get("api/User/Sign/13610000102");
+            Assert.Equal(new[] { rules[rules.Count], rules.Count * 2 }, new[] { (int)wrapped["Point"], (int)wrapped["ContinuedSigh"] });
         }
 
         static void SetLastSign(string phone, int days)
@@ -134,9 +144,18 @@ namespace CommunityBackend.Tests
         [Fact]
         public void ChatInfoMapsOneAccountAndJoinsTheCommunitysTribe()
         {
-            NewUser("13610000108", "pw");
+            const string login = "a login password of 30 letters";
+            NewUser("13610000108", login);
             var first = WebHost.Get("api/User/ChatInfo/13610000108/1");
             var second = WebHost.Get("api/User/ChatInfo/13610000108/1");
+
+            // The chat account has its own password, the one the chat service was given.
+            string chat = (string)first["ChatPassword"];
+            Assert.Equal(1, (int)first["Code"]);
+            Assert.NotEqual(login, chat);
+            Assert.Equal(chat, (string)second["ChatPassword"]);
+            var openim = JObject.Parse(File.ReadAllText(Path.Combine(WebHost.Root, "App_Data/openim.json")));
+            Assert.Equal(chat, (string)openim["Users"][(string)first["ChatAccount"]]["Password"]);
 
             using (var db = WebHost.Db())
             {

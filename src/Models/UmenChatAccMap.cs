@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.Web;
@@ -52,12 +53,18 @@ namespace CommunityBackend.Models
         public static UmenChatAccMap MakeMap(User u)
         {
             // The chat account is derived from the user ID. Example: UserID 42 gives "QuameRio-42",
-            // which fits the 24-character limit. The chat password is the user's password value.
+            // which fits the 24-character limit. The chat password is the account's own: 12 random
+            // bytes as 24 hex digits, so the user's login password never goes to the chat service.
+            byte[] bytes = new byte[12];
+            using (var rng = new System.Security.Cryptography.RNGCryptoServiceProvider())
+            {
+                rng.GetBytes(bytes);
+            }
             UmenChatAccMap map = new UmenChatAccMap()
             {
                 UserID = u.UserID,
                 ChatAccount = "QuameRio-" + u.UserID.ToString(),
-                ChatPassword = u.password
+                ChatPassword = BitConverter.ToString(bytes).Replace("-", "")
             };
 
             return map;

@@ -241,12 +241,12 @@ namespace CommunityBackend.Models
             #endregion
             //防止越界
             int key = ContinuedSigh;
-            // Streaks longer than the rule table wrap around. With 7 rules, day 9 uses key 2. Day
-            // 14 gives key 0, which earns nothing unless the table has a 0 entry. An empty table
-            // makes this modulo throw DivideByZeroException.
+            // Streaks longer than the rule table wrap around to the keys 1 to Count. With 7 rules,
+            // day 9 uses key 2 and day 14 key 7. An empty table makes this modulo throw
+            // DivideByZeroException.
             if (ContinuedSigh > DictOfRules.Count)
             {
-                key = ContinuedSigh % DictOfRules.Count;
+                key = (ContinuedSigh - 1) % DictOfRules.Count + 1;
             }
 
             int PointIncome = 0;
