@@ -161,6 +161,7 @@ namespace CommunityBackend.Tests
             using (var db = WebHost.Db())
             {
                 db.GetCraftman("13640000501").password = "old";
+                db.GetCraftman("13640000501").Auditing = true;
                 db.SaveChanges();
             }
 
@@ -174,6 +175,7 @@ namespace CommunityBackend.Tests
                 var c = db.GetCraftman("13640000501");
                 Assert.Equal(new[] { "五号楼", "十年经验", "new" }, new[] { c.address, c.Brief, c.password });
                 Assert.Equal("五号楼", (string)WebHost.Get("api/Craftman/ByID/" + c.CraftmanID)["craftman"]["address"]);
+                Assert.True((bool)WebHost.Get("api/Craftman/ByID/" + c.CraftmanID)["craftman"]["Auditing"]);
             }
         }
 

@@ -164,7 +164,7 @@ namespace CommunityBackend.Models
         /// 是否审核
         /// </summary>
         [Display(Name="是否审核")]
-        public bool Auditing;
+        public bool Auditing { get; set; }
 
         /// <summary>
         /// 需要接受通知
