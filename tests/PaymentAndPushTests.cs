@@ -30,7 +30,7 @@ namespace CommunityBackend.Tests
             using (var db = WebHost.Db())
             {
                 var u = db.Payments.Find(userCharge);
-                Assert.Equal(new object[] { user, 12.5m, false }, new object[] { u.UserID, u.Sum, u.Finished });
+                Assert.Equal(new object[] { user, PayType.UserPay, 12.5m, false }, new object[] { u.UserID, u.type, u.Sum, u.Finished });
                 var c = db.Payments.Find(craftmanCharge);
                 Assert.Equal(new object[] { craftman, 20m, false }, new object[] { c.CraftmanID, c.Sum, c.Finished });
                 var m = db.Payments.Find(margin);
@@ -147,6 +147,7 @@ namespace CommunityBackend.Tests
                 Assert.All(orders, o => Assert.Equal(RepairOrderStatus.Repairing, db.RepairOrders.Find(o).Status));
                 Assert.All(sales, s => Assert.Equal(SaleOrderStatus.Paid, db.SaleOrders.Find(s).Status));
                 Assert.Equal(new[] { PayMethod.Alipay, PayMethod.WeiXin }, sales.Select(s => db.GetPaymentBySaleOrderID(s).method).ToArray());
+                Assert.All(sales, s => Assert.Equal(PayType.UserPaySaleOrder, db.GetPaymentBySaleOrderID(s).type));
             }
         }
 

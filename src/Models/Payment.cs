@@ -203,7 +203,7 @@ namespace CommunityBackend.Models
         }
 
         /// <summary>
-        /// User top-up; like the craftsman version, no type is set and Finished is false.
+        /// User top-up, typed UserPay; like the craftsman version, Finished is false.
         /// </summary>
         public static Payment CreateUserChargePayment(User user, PayMethod pm, decimal Sum)
         {
@@ -211,14 +211,14 @@ namespace CommunityBackend.Models
             {
                 UserID = user.UserID,
                 Sum = Sum,
+                type = PayType.UserPay,
                 Brief = "充值",
                 method = pm,
             };
         }
 
         /// <summary>
-        /// Sale-order payment by an outside method; the type is left at the default and Brief takes
-        /// the sale order's ToString.
+        /// Sale-order payment by an outside method; Brief takes the sale order's ToString.
         /// </summary>
         public static Payment CreatePayment(SaleOrder so, PayMethod pm)
         {
@@ -226,6 +226,7 @@ namespace CommunityBackend.Models
             {
                 UserID = so.UserID,
                 Sum = so.Sum,
+                type = PayType.UserPaySaleOrder,
                 method = pm,
                 Brief = so.ToString(),
                 SaleOrderID = so.SaleOrderID,
