@@ -163,6 +163,7 @@ namespace CommunityBackend.Tests
             using (var db = WebHost.Db())
             {
                 db.GetCraftman("13640000501").password = "old";
+                db.GetCraftman("13640000501").Auditing = true;
                 db.SaveChanges();
             }
 
@@ -177,6 +178,7 @@ namespace CommunityBackend.Tests
                 Assert.Equal(new[] { "五号楼", "十年经验" }, new[] { c.address, c.Brief });
                 Assert.True(c.password != "new" && CommunityBackend.Tool.PasswordTool.Check(c.password, "new"));
                 Assert.Equal("五号楼", (string)WebHost.Get("api/Craftman/ByID/" + c.CraftmanID)["craftman"]["address"]);
+                Assert.True((bool)WebHost.Get("api/Craftman/ByID/" + c.CraftmanID)["craftman"]["Auditing"]);
             }
         }
 
