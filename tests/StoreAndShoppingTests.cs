@@ -70,7 +70,7 @@ namespace CommunityBackend.Tests
         [Fact]
         public void RecommendedWaresAreTheLatestRecommendedFirstUpToTheCount()
         {
-            Assert.Equal(1, (int)WebHost.Get("api/Merchant/Reg/13620000041/pw/荐店/1")["Code"]);
+            Assert.Equal(1, (int)WebHost.Post("api/Merchant/Reg/13620000041/荐店/1", new NameValueCollection { { "pwd", "pw" } })["Code"]);
             int merchant;
             int[] ids;
             using (var db = WebHost.Db())

@@ -32,7 +32,8 @@ namespace CommunityBackend.Tool
             req.Userids = ret.ChatAccount;
             var resp = GetTopClient().Execute(req);
             if (resp.Userinfos.Count > 0)
-            {//在查询到这个用户记录时，先简单返回
+            {//在查询到这个用户记录时，用它已有的密码返回
+                ret.ChatPassword = resp.Userinfos[0].Password;
                 return ret;
             }
             Top.Api.Request.OpenimUsersAddRequest addReq =
