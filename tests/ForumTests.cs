@@ -134,6 +134,39 @@ namespace CommunityBackend.Tests
         }
 
         [Fact]
+        public void AnonymousPostsDoNotShowWhoPostedThem()
+        {
+            using (var db = WebHost.Db())
+            {
+                db.Users.Add(new User { phonenumber = "13660060001", nickname = "实名", HeadImgExtName = ".png", communityID = 2 });
+                db.Craftmen.Add(new Craftman { phonenumber = "13660060002", nickname = "实名", HeadImgExtName = ".png", WorkType = WorkType.DefaultType });
+                db.SaveChanges();
+            }
+            WebHost.Post("api/BBS/post/13660060001", new NameValueCollection { { "Title", "匿名居民贴" }, { "Content", "悄悄话" }, { "ForumID", "1" }, { "IsAnonymous", "true" } });
+            WebHost.Post("api/CraftBBS/post/13660060002", new NameValueCollection { { "Title", "匿名匠人贴" }, { "Content", "悄悄话" }, { "ForumID", "1" }, { "IsAnonymous", "true" } });
+            int id, craftId;
+            using (var db = WebHost.Db())
+            {
+                id = db.BBSPosts.Single(p => p.Title == "匿名居民贴").BBSPostID;
+                craftId = db.CraftBBSPosts.Single(p => p.Title == "匿名匠人贴").CraftBBSPostID;
+            }
+
+            foreach (var post in new[]
+            {
+                WebHost.Get("api/BBS/Forum/1/2/100/1")["Posts"].Single(p => (int)p["BBSPostID"] == id),
+                WebHost.Get("api/BBS/Detail/" + id)["BBSPost"],
+                WebHost.Get("api/CraftBBS/Forum/1/100/1")["List"].Single(p => (int)p["CraftBBSPostID"] == craftId),
+                WebHost.Get("api/CraftBBS/Detail/" + craftId)["Detail"]
+            })
+            {
+                Assert.Equal("匿名", (string)(post["UserName"] ?? post["CraftmanName"]));
+                Assert.Equal(0, (int)(post["UserID"] ?? post["CraftmanID"]));
+                Assert.Equal(JTokenType.Null, post["Postor"].Type);
+                Assert.Equal(JTokenType.Null, (post["UserHeadExt"] ?? post["CraftmanHeadExt"]).Type);
+            }
+        }
+
+        [Fact]
         public void SearchFindsTitlesAndRecommendedComeLatestFirst()
         {
             NewUser("13660050001");

@@ -133,7 +133,7 @@ namespace CommunityBackend.Controllers
                            po.Title,
                            po.Content,
                            po.PostTime,
-                           po.UserID,
+                           UserID = po.IsAnonymous==false?po.UserID:0,
                            po.IsAnonymous,
                            po.CommunityID,
                            po.AgreeCnt,
@@ -152,8 +152,8 @@ namespace CommunityBackend.Controllers
                            po.Img7FileName,
                            po.Img8FileName,
 
-                           Postor = u.phonenumber,
-                           UserHeadExt=u.HeadImgExtName,
+                           Postor = po.IsAnonymous==false?u.phonenumber:null,
+                           UserHeadExt=po.IsAnonymous==false?u.HeadImgExtName:null,
                            UserName=po.IsAnonymous==false?u.nickname:"匿名",
                        });
                     int c = BBSPosts.Count();
@@ -199,7 +199,7 @@ namespace CommunityBackend.Controllers
                            h.po.Title,
                            h.po.Content,
                            h.po.PostTime,
-                           h.po.UserID,
+                           UserID = h.po.IsAnonymous==false?h.po.UserID:0,
                            h.po.IsAnonymous,
                            h.po.CommunityID,
                            h.po.AgreeCnt,
@@ -217,8 +217,8 @@ namespace CommunityBackend.Controllers
                            h.po.Img6FileName,
                            h.po.Img7FileName,
                            h.po.Img8FileName,
-                           Postor = u.phonenumber,
-                           UserHeadExt=u.HeadImgExtName,
+                           Postor = h.po.IsAnonymous==false?u.phonenumber:null,
+                           UserHeadExt=h.po.IsAnonymous==false?u.HeadImgExtName:null,
                            UserName=h.po.IsAnonymous==false?u.nickname:"匿名",
                        });
                     int c = BBSPosts.Count();
@@ -255,7 +255,7 @@ namespace CommunityBackend.Controllers
                            po.Title,
                            po.Content,
                            po.PostTime,
-                           po.UserID,
+                           UserID = po.IsAnonymous==false?po.UserID:0,
                            po.IsAnonymous,
                            po.CommunityID,
                            po.AgreeCnt,
@@ -273,8 +273,8 @@ namespace CommunityBackend.Controllers
                            po.Img6FileName,
                            po.Img7FileName,
                            po.Img8FileName,
-                           Postor = u.phonenumber,
-                           UserHeadExt=u.HeadImgExtName,
+                           Postor = po.IsAnonymous==false?u.phonenumber:null,
+                           UserHeadExt=po.IsAnonymous==false?u.HeadImgExtName:null,
                            UserName=po.IsAnonymous==false?u.nickname:"匿名"
                        });
                     int c = BBSPosts.Count();
@@ -311,7 +311,7 @@ namespace CommunityBackend.Controllers
                            po.Title,
                            po.Content,
                            po.PostTime,
-                           po.UserID,
+                           UserID = po.IsAnonymous==false?po.UserID:0,
                            po.IsAnonymous,
                            po.CommunityID,
                            po.AgreeCnt,
@@ -329,8 +329,8 @@ namespace CommunityBackend.Controllers
                            po.Img6FileName,
                            po.Img7FileName,
                            po.Img8FileName,
-                           Postor = u.phonenumber,
-                           UserHeadExt=u.HeadImgExtName,
+                           Postor = po.IsAnonymous==false?u.phonenumber:null,
+                           UserHeadExt=po.IsAnonymous==false?u.HeadImgExtName:null,
                            UserName=po.IsAnonymous==false?u.nickname:"匿名"
                        });
                     var posts = BBSPosts.OrderByDescending(r => r.RecommendTime).Take(Count);
@@ -365,7 +365,7 @@ namespace CommunityBackend.Controllers
                            po.Title,
                            po.Content,
                            po.PostTime,
-                           po.UserID,
+                           UserID = po.IsAnonymous==false?po.UserID:0,
                            po.IsAnonymous,
                            po.CommunityID,
                            po.AgreeCnt,
@@ -383,8 +383,8 @@ namespace CommunityBackend.Controllers
                            po.Img6FileName,
                            po.Img7FileName,
                            po.Img8FileName,
-                           Postor = u.phonenumber,
-                           UserHeadExt=u.HeadImgExtName,
+                           Postor = po.IsAnonymous==false?u.phonenumber:null,
+                           UserHeadExt=po.IsAnonymous==false?u.HeadImgExtName:null,
                            UserName=po.IsAnonymous==false?u.nickname:"匿名"
                        });
                     var p = BBSPost.FirstOrDefault();

@@ -180,7 +180,7 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
                             p.Title,
                             p.Content,
                             p.PostTime,
-                            p.CraftmanID,
+                            CraftmanID = p.IsAnonymous ? 0 : p.CraftmanID,
                             p.IsAnonymous,
                             p.AgreeCnt,
                             p.LastAgreeMan,
@@ -198,8 +198,8 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
                             p.Img6FileName,
                             p.Img7FileName,
                             p.Img8FileName,
-                            Postor = u.phonenumber,
-                            CraftmanHeadExt = u.HeadImgExtName,
+                            Postor = p.IsAnonymous ? null : u.phonenumber,
+                            CraftmanHeadExt = p.IsAnonymous ? null : u.HeadImgExtName,
                             CraftmanName = p.IsAnonymous ? "匿名" : u.nickname
                         })
                         .OrderByDescending(r=>r.CraftBBSPostID)
@@ -282,7 +282,7 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
                           h.po.Title,
                           h.po.Content,
                           h.po.PostTime,
-                          h.po.CraftmanID,
+                          CraftmanID = h.po.IsAnonymous ? 0 : h.po.CraftmanID,
                           h.po.IsAnonymous,
                           h.po.AgreeCnt,
                           h.po.LastAgreeMan,
@@ -299,8 +299,8 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
                           h.po.Img6FileName,
                           h.po.Img7FileName,
                           h.po.Img8FileName,
-                          Postor = u.phonenumber,
-                          CraftmanHeadExt = u.HeadImgExtName,
+                          Postor = h.po.IsAnonymous ? null : u.phonenumber,
+                          CraftmanHeadExt = h.po.IsAnonymous ? null : u.HeadImgExtName,
                           CraftmanName = h.po.IsAnonymous ? "匿名" : u.nickname
                       })
                         .OrderByDescending(r => r.CraftBBSPostID)
@@ -378,7 +378,7 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
                             p.Title,
                             p.Content,
                             p.PostTime,
-                            p.CraftmanID,
+                            CraftmanID = p.IsAnonymous ? 0 : p.CraftmanID,
                             p.IsAnonymous,
                             p.AgreeCnt,
                             p.LastAgreeMan,
@@ -396,8 +396,8 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
                             p.Img6FileName,
                             p.Img7FileName,
                             p.Img8FileName,
-                            Postor = u.phonenumber,
-                            CraftmanHeadExt = u.HeadImgExtName,
+                            Postor = p.IsAnonymous ? null : u.phonenumber,
+                            CraftmanHeadExt = p.IsAnonymous ? null : u.HeadImgExtName,
                             CraftmanName = p.IsAnonymous ? "匿名" : u.nickname
                         })
                         .OrderBy(r => r.PostTime)
@@ -442,7 +442,7 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
                             p.Title,
                             p.Content,
                             p.PostTime,
-                            p.CraftmanID,
+                            CraftmanID = p.IsAnonymous ? 0 : p.CraftmanID,
                             p.IsAnonymous,
                             p.AgreeCnt,
                             p.LastAgreeMan,
@@ -460,8 +460,8 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
                             p.Img6FileName,
                             p.Img7FileName,
                             p.Img8FileName,
-                            Postor = u.phonenumber,
-                            CraftmanHeadExt = u.HeadImgExtName,
+                            Postor = p.IsAnonymous ? null : u.phonenumber,
+                            CraftmanHeadExt = p.IsAnonymous ? null : u.HeadImgExtName,
                             CraftmanName = p.IsAnonymous ? "匿名" : u.nickname
                         })
                         .OrderByDescending(r => r.RecommendTime)
@@ -507,7 +507,7 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
                             p.Title,
                             p.Content,
                             p.PostTime,
-                            p.CraftmanID,
+                            CraftmanID = p.IsAnonymous ? 0 : p.CraftmanID,
                             p.IsAnonymous,
                             p.AgreeCnt,
                             p.LastAgreeMan,
@@ -525,8 +525,8 @@ CraftmanName = p.IsAnonymous?"匿名":u.nickname
                             p.Img6FileName,
                             p.Img7FileName,
                             p.Img8FileName,
-                            Postor = u.phonenumber,
-                            CraftmanHeadExt = u.HeadImgExtName,
+                            Postor = p.IsAnonymous ? null : u.phonenumber,
+                            CraftmanHeadExt = p.IsAnonymous ? null : u.HeadImgExtName,
                             CraftmanName = p.IsAnonymous ? "匿名" : u.nickname
                         }).FirstOrDefault();
                     if (detail == null) throw new Exception("帖子不存在!");
