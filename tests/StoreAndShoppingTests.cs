@@ -182,6 +182,7 @@ namespace CommunityBackend.Tests
             string user = NewUser("13620000040");
             Assert.Equal("商品与数量不匹配！", (string)WebHost.Post("api/Sale/Place/" + user, new NameValueCollection { { "WareIDs", "9,10" }, { "WareCnts", "1" } })["Info"]);
             Assert.Equal(0, (int)WebHost.Post("api/Sale/Place/" + user, new NameValueCollection())["Status"]);
+            Assert.Equal("商品数量必须大于零！", (string)WebHost.Post("api/Sale/Place/" + user, new NameValueCollection { { "WareIDs", "9,10" }, { "WareCnts", "2,-3" }, { "PayMethod", "1" } })["Info"]);
             Assert.Equal("用户不存在!", (string)WebHost.Post("api/Sale/Place/13629999999", new NameValueCollection { { "WareIDs", "9" }, { "WareCnts", "1" }, { "PayMethod", "1" } })["Info"]);
             Assert.Equal("销售单不存在!", (string)WebHost.Get("api/Sale/999999")["Info"]);
             Assert.Equal("销售单不存在!", (string)WebHost.Get("api/Sale/ReturnSaleOrder/999999")["Info"]);

@@ -233,6 +233,8 @@ namespace CommunityBackend.Controllers
                         SaleOrderDetail sod = new SaleOrderDetail();
                         sod.WareID = w.WareID;
                         sod.WareCnt = int.Parse(WareCnts[i]);
+                        if (sod.WareCnt < 1)
+                            throw new Exception("商品数量必须大于零！");
 
                         so.Sum += w.CalcSum(sod.WareCnt);
                         so.SaleOrderDetails.Add(sod);
