@@ -174,14 +174,18 @@ namespace CommunityBackend.Tests
                 ware = w.WareID;
             }
 
-            Assert.Equal(1, (int)WebHost.Post("api/Remark/AddForPreorder", new NameValueCollection
+            var forPreorder = new NameValueCollection
             {
                 { "PreorderID", preorder.ToString() }, { "Rate", "4" }, { "Content", "准时" }, { "UserPhonenum", "13630000402" }
-            })["Code"]);
-            Assert.Equal(1, (int)WebHost.Post("api/Remark/AddForSale", new NameValueCollection
+            };
+            var forSale = new NameValueCollection
             {
                 { "SaleOrderID", order.ToString() }, { "SaleOrderDetailID", detail.ToString() }, { "Rate", "2" }, { "Content", "一般" }, { "UserPhonenum", "13630000402" }
-            })["Code"]);
+            };
+            Assert.Equal(1, (int)WebHost.Post("api/Remark/AddForPreorder", forPreorder)["Code"]);
+            Assert.Equal(1, (int)WebHost.Post("api/Remark/AddForSale", forSale)["Code"]);
+            Assert.Equal("该预约已评价，不能重复评价。", (string)WebHost.Post("api/Remark/AddForPreorder", forPreorder)["Message"]);
+            Assert.Equal("该商品已评价，不能重复评价。", (string)WebHost.Post("api/Remark/AddForSale", forSale)["Message"]);
 
             var remark = WebHost.Get("api/Remark/GetByPreorder/" + preorder)["Remark"];
             Assert.Equal("准时", (string)remark["Content"]);

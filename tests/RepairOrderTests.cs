@@ -209,7 +209,9 @@ namespace CommunityBackend.Tests
             Assert.Equal(RepairOrderStatus.ForConfirmWork, Order(id).Status);
             Assert.Equal(1, (int)WebHost.Get("api/User/FinishRepair/" + id)["Code"]);
             Assert.Equal(RepairOrderStatus.WorkFinished, Order(id).Status);
-            Assert.Equal(1, (int)WebHost.Post("api/Remark/AddForRepair", new NameValueCollection { { "RepairOrderID", id.ToString() }, { "Rate", "4" }, { "Content", "修得好" }, { "UserPhonenum", "13640000601" } })["Code"]);
+            var remark = new NameValueCollection { { "RepairOrderID", id.ToString() }, { "Rate", "4" }, { "Content", "修得好" }, { "UserPhonenum", "13640000601" } };
+            Assert.Equal(1, (int)WebHost.Post("api/Remark/AddForRepair", remark)["Code"]);
+            Assert.Equal("该维修单已评价，不能重复评价。", (string)WebHost.Post("api/Remark/AddForRepair", remark)["Message"]);
 
             using (var db = WebHost.Db())
             {

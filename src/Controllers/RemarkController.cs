@@ -63,6 +63,8 @@ namespace CommunityBackend.Controllers
                 using (CommunityEntities db = new CommunityEntities())
                 {
                     SaleOrderDetail detail = db.GetSaleOrderDetail(remark.ItemID);
+                    if (detail.IsRemarked)
+                        throw new Exception("该商品已评价，不能重复评价。");
                     detail.IsRemarked = true;
                     detail.Rate = remark.Rate;
                     Ware ware = db.GetWare(detail.WareID);
@@ -112,6 +114,8 @@ namespace CommunityBackend.Controllers
                 using (CommunityEntities db = new CommunityEntities())
                 {
                     RepairOrder order = db.GetRepairOrder(remark.BillID);
+                    if (order.Status == RepairOrderStatus.Remarked)
+                        throw new Exception("该维修单已评价，不能重复评价。");
                     order.TakeRemark(remark);
                     db.Craftmen.Find(order.CraftmanID).Take(remark);
                     remark.UserID = db.GetUser(request.Form["UserPhonenum"]).UserID;
@@ -154,6 +158,8 @@ namespace CommunityBackend.Controllers
                 using (CommunityEntities db = new CommunityEntities())
                 {
                     Preorder order = db.GetPreorder(remark.BillID);
+                    if (order.Status == PreorderStatus.Remarked)
+                        throw new Exception("该预约已评价，不能重复评价。");
                     order.Status = PreorderStatus.Remarked;
                     remark.MerchantID = order.MerchantID;
                     order.Rate = remark.Rate;
