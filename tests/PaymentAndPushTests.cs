@@ -73,7 +73,7 @@ namespace CommunityBackend.Tests
         }
 
         [Fact]
-        public void NotificationsTheStandInDoesNotVerifyChangeNothing()
+        public void NotificationsNotVerifiedOrOfUnpaidTradesChangeNothing()
         {
             int user = NewUser("13650000021", OSType.Android);
             int craftman = NewCraftman("13650000022", 1, OSType.Android);
@@ -96,6 +96,18 @@ namespace CommunityBackend.Tests
             })
             {
                 Assert.Equal("<xml><return_code><![CDATA[FAILED]]></return_code><return_msg><![CDATA[Sign is false]]></return_msg></xml>", WeChat(notify[0], notify[1], "500"));
+            }
+            InHost("verify=true");
+            try
+            {
+                Assert.Equal("success", Alipay("NotifyUserChargeByAlipay", userCharge, "5", "WAIT_BUYER_PAY"));
+                Assert.Equal("success", Alipay("NotifyCraftmanChargeByAlipay", craftmanCharge, "6", "WAIT_BUYER_PAY"));
+                Assert.Equal("success", Alipay("NotifyRepairMarginByAlipay", margin, "7", "TRADE_CLOSED"));
+                Assert.Equal("success", Alipay("NotifySaleOrderPaidByAlipay", sale.ToString(), "88", "TRADE_CLOSED"));
+            }
+            finally
+            {
+                InHost("verify=false");
             }
 
             using (var db = WebHost.Db())
@@ -340,13 +352,13 @@ namespace CommunityBackend.Tests
         }
 
         /// <summary>
-        /// An Alipay notification of the trade number and price; the reply's text.
+        /// An Alipay notification of the trade number, price and trade status; the reply's text.
         /// </summary>
-        static string Alipay(string action, string tradeNo, string price)
+        static string Alipay(string action, string tradeNo, string price, string status = "TRADE_SUCCESS")
         {
             return Reply(WebHost.Send("POST", "api/Pay/" + action, new NameValueCollection
             {
-                { "out_trade_no", tradeNo }, { "trade_no", "2016" }, { "trade_status", "TRADE_SUCCESS" }, { "price", price }, { "notify_id", "n1" }, { "sign", "s1" }
+                { "out_trade_no", tradeNo }, { "trade_no", "2016" }, { "trade_status", status }, { "price", price }, { "notify_id", "n1" }, { "sign", "s1" }
             }, null));
         }
 

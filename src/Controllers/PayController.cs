@@ -64,7 +64,7 @@ namespace CommunityBackend.Controllers
                     using (var cContext = new CommunityEntities())
                     {
                         var Payment = cContext.GetPaymentBySaleOrderID(int.Parse(out_trade_no));
-                        if (Payment == null)
+                        if (Payment == null && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
                         {
                             var saleOrder = cContext.GetSaleOrder(int.Parse(out_trade_no));
                             Payment = Payment.CreatePayment(saleOrder, PayMethod.Alipay);
@@ -548,7 +548,7 @@ namespace CommunityBackend.Controllers
                         {
                             throw new Exception("支付记录缺失:" + out_trade_no);
                         }
-                        else if (!Payment.Finished)
+                        else if (!Payment.Finished && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
                         {
                             Payment.method = PayMethod.Alipay;
                             Payment.Finished = true;
@@ -711,7 +711,7 @@ namespace CommunityBackend.Controllers
                         {
                             throw new Exception("支付记录缺失:" + out_trade_no);
                         }
-                        else if (!Payment.Finished)
+                        else if (!Payment.Finished && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
                         {
                             var u = cContext.Users.Find(Payment.UserID);
                             u.MoneyBalance += decimal.Parse(total_fee);
@@ -849,7 +849,7 @@ namespace CommunityBackend.Controllers
                         {
                             throw new Exception("支付记录缺失:" + out_trade_no);
                         }
-                        else if (!Payment.Finished)
+                        else if (!Payment.Finished && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
                         {
                             var u = cContext.Craftmen.Find(Payment.CraftmanID);
                             u.Recharge(decimal.Parse(total_fee));
