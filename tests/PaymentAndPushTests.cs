@@ -2,6 +2,8 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Web;
 using CommunityBackend.Models;
 using Newtonsoft.Json.Linq;
@@ -67,6 +69,20 @@ namespace CommunityBackend.Tests
                 Assert.Equal(query[1], (string)data["appid"]);
                 Assert.Equal("", (string)data["package"]);
                 Assert.Matches("^[0-9A-F]{32}$", (string)data["paySign"]);
+            }
+            // Users' and craftsmen's preorders at once: each answer keeps its own app, nonce and timestamp.
+            var answers = Enumerable.Range(0, 400).AsParallel().WithDegreeOfParallelism(16).Select(i => i % 2 == 0
+                ? new { app = "USER", data = WebHost.Get("api/Pay/UserRechargePreorder/13650000011/" + userCharge)["Data"] }
+                : new { app = "CRAFTMAN", data = WebHost.Get("api/Pay/CraftmanRechargePreorder/13650000012/" + craftmanCharge)["Data"] }).ToList();
+            Assert.Equal(400, answers.Select(a => (string)a.data["nonceStr"]).Distinct().Count());
+            foreach (var a in answers)
+            {
+                Assert.Equal("YOUR_" + a.app + "_WX_APP_ID", (string)a.data["appid"]);
+                string signed = "appid=YOUR_" + a.app + "_WX_APP_ID&noncestr=" + a.data["nonceStr"] + "&package=Sign=WXPay&partnerid=YOUR_" + a.app + "_WX_MCH_ID&timestamp=" + a.data["timestamp"] + "&key=YOUR_" + a.app + "_WX_APP_KEY";
+                using (var md5 = MD5.Create())
+                {
+                    Assert.Equal(string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(signed)).Select(b => b.ToString("X2"))), (string)a.data["paySign"]);
+                }
             }
             Assert.Equal("销售单不存在!", (string)WebHost.Get("api/Pay/QueryWXSOPreorder/0")["Message"]);
             Assert.Equal("修理单不存在!", (string)WebHost.Get("api/Pay/RepairOrderMarginPreorder/0/" + margin)["Message"]);

@@ -14,6 +14,12 @@ namespace CommunityBackend.Controllers
     public class PayController : ApiController
     {
         /// <summary>
+        /// PayConfig and RequestHandler's TimeStamp and NonceStr are shared by all requests: a request
+        /// switches, signs and answers with them while it holds this lock.
+        /// </summary>
+        private static readonly object PayConfigLock = new object();
+
+        /// <summary>
         ///支付信息，通过销售单ID
         /// </summary>
         [HttpGet]
@@ -106,6 +112,7 @@ namespace CommunityBackend.Controllers
             RequestHandler packageReqHandler = new RequestHandler(context);
             try
             {
+                lock (PayConfigLock)
                 using (var cContext = new CommunityEntities())
                 {
                     var so = cContext.GetSaleOrder(SaleOrderID);
@@ -166,8 +173,11 @@ namespace CommunityBackend.Controllers
         {
             System.Web.HttpContextBase context = (System.Web.HttpContextBase)Request.Properties["MS_HttpContext"];
             ResponseHandler resHandler = new ResponseHandler(context);
-            PayConfig.ChangeToUserConfig();
-            resHandler.setKey(PayConfig.AppKey);
+            lock (PayConfigLock)
+            {
+                PayConfig.ChangeToUserConfig();
+                resHandler.setKey(PayConfig.AppKey);
+            }
             try
             {
                 string sign;
@@ -250,6 +260,7 @@ namespace CommunityBackend.Controllers
             RequestHandler packageReqHandler = new RequestHandler(context);
             try
             {
+                lock (PayConfigLock)
                 using (CommunityEntities cContext = new CommunityEntities())
                 {
                     var user = cContext.GetUser(phonenum);
@@ -312,6 +323,7 @@ namespace CommunityBackend.Controllers
             RequestHandler packageReqHandler = new RequestHandler(context);
             try
             {
+                lock (PayConfigLock)
                 using (CommunityEntities cContext = new CommunityEntities())
                 {
                     var craftman = cContext.GetCraftman(phonenum);
@@ -377,6 +389,7 @@ namespace CommunityBackend.Controllers
             RequestHandler packageReqHandler = new RequestHandler(context);
             try
             {
+                lock (PayConfigLock)
                 using (var cContext = new CommunityEntities())
                 {
                     var ro = cContext.GetRepairOrder(RepairOrderID);
@@ -440,8 +453,11 @@ namespace CommunityBackend.Controllers
         {
             System.Web.HttpContextBase context = (System.Web.HttpContextBase)Request.Properties["MS_HttpContext"];//获取传统context
             ResponseHandler resHandler = new ResponseHandler(context);
-            PayConfig.ChangeToUserConfig();
-            resHandler.setKey(PayConfig.AppKey);
+            lock (PayConfigLock)
+            {
+                PayConfig.ChangeToUserConfig();
+                resHandler.setKey(PayConfig.AppKey);
+            }
             try
             {
                 string sign;
@@ -883,8 +899,11 @@ namespace CommunityBackend.Controllers
         {
             System.Web.HttpContextBase context = (System.Web.HttpContextBase)Request.Properties["MS_HttpContext"];
             ResponseHandler resHandler = new ResponseHandler(context);
-            PayConfig.ChangeToUserConfig();
-            resHandler.setKey(PayConfig.AppKey);
+            lock (PayConfigLock)
+            {
+                PayConfig.ChangeToUserConfig();
+                resHandler.setKey(PayConfig.AppKey);
+            }
             try
             {
                 string sign;
@@ -961,8 +980,11 @@ namespace CommunityBackend.Controllers
         {
             System.Web.HttpContextBase context = (System.Web.HttpContextBase)Request.Properties["MS_HttpContext"];
             ResponseHandler resHandler = new ResponseHandler(context);
-            PayConfig.ChangeToCraftmanConfig();
-            resHandler.setKey(PayConfig.AppKey);
+            lock (PayConfigLock)
+            {
+                PayConfig.ChangeToCraftmanConfig();
+                resHandler.setKey(PayConfig.AppKey);
+            }
             try
             {
                 string sign;
