@@ -8,6 +8,11 @@ namespace CommunityBackend.Controllers
 {
     public class CouponController : ApiController
     {
+        /// <summary>
+        /// Held while a coupon's count is read, lowered and saved, so two users cannot both take the last one.
+        /// </summary>
+        private static readonly object CouponCountLock = new object();
+
         [HttpGet]
         public dynamic GetCoupon(int CouponID)
         {
@@ -191,6 +196,7 @@ namespace CommunityBackend.Controllers
         {
             try
             {
+                lock (CouponCountLock)
                 using (CommunityEntities Content = new CommunityEntities())
                 {
                     var c = Content.GetCoupon(CouponID);

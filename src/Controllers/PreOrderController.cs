@@ -47,7 +47,7 @@ namespace CommunityBackend.Controllers
                     int total = list.Count();
                     var rst = list.OrderBy(r => r.PostTime).Skip(pageSize * (pageIndex - 1)).Take(pageSize);
 
-                    return new { Code = 1, Message="成功", Data = rst.ToList() };
+                    return new { Code = 1, Message="成功", Total = total, Data = rst.ToList() };
                 }
             }
             catch (Exception exp)
