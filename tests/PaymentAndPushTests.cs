@@ -2,6 +2,8 @@ using System;
 using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using System.Web;
 using CommunityBackend.Models;
 using Newtonsoft.Json.Linq;
@@ -68,12 +70,26 @@ namespace CommunityBackend.Tests
                 Assert.Equal("", (string)data["package"]);
                 Assert.Matches("^[0-9A-F]{32}$", (string)data["paySign"]);
             }
+            // Users' and craftsmen's preorders at once: each answer keeps its own app, nonce and timestamp.
+            var answers = Enumerable.Range(0, 400).AsParallel().WithDegreeOfParallelism(16).Select(i => i % 2 == 0
+                ? new { app = "USER", data = WebHost.Get("api/Pay/UserRechargePreorder/13650000011/" + userCharge)["Data"] }
+                : new { app = "CRAFTMAN", data = WebHost.Get("api/Pay/CraftmanRechargePreorder/13650000012/" + craftmanCharge)["Data"] }).ToList();
+            Assert.Equal(400, answers.Select(a => (string)a.data["nonceStr"]).Distinct().Count());
+            foreach (var a in answers)
+            {
+                Assert.Equal("YOUR_" + a.app + "_WX_APP_ID", (string)a.data["appid"]);
+                string signed = "appid=YOUR_" + a.app + "_WX_APP_ID&noncestr=" + a.data["nonceStr"] + "&package=Sign=WXPay&partnerid=YOUR_" + a.app + "_WX_MCH_ID&timestamp=" + a.data["timestamp"] + "&key=YOUR_" + a.app + "_WX_APP_KEY";
+                using (var md5 = MD5.Create())
+                {
+                    Assert.Equal(string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(signed)).Select(b => b.ToString("X2"))), (string)a.data["paySign"]);
+                }
+            }
             Assert.Equal("销售单不存在!", (string)WebHost.Get("api/Pay/QueryWXSOPreorder/0")["Message"]);
             Assert.Equal("修理单不存在!", (string)WebHost.Get("api/Pay/RepairOrderMarginPreorder/0/" + margin)["Message"]);
         }
 
         [Fact]
-        public void NotificationsTheStandInDoesNotVerifyChangeNothing()
+        public void NotificationsNotVerifiedOrOfUnpaidTradesChangeNothing()
         {
             int user = NewUser("13650000021", OSType.Android);
             int craftman = NewCraftman("13650000022", 1, OSType.Android);
@@ -96,6 +112,18 @@ namespace CommunityBackend.Tests
             })
             {
                 Assert.Equal("<xml><return_code><![CDATA[FAILED]]></return_code><return_msg><![CDATA[Sign is false]]></return_msg></xml>", WeChat(notify[0], notify[1], "500"));
+            }
+            InHost("verify=true");
+            try
+            {
+                Assert.Equal("success", Alipay("NotifyUserChargeByAlipay", userCharge, "5", "WAIT_BUYER_PAY"));
+                Assert.Equal("success", Alipay("NotifyCraftmanChargeByAlipay", craftmanCharge, "6", "WAIT_BUYER_PAY"));
+                Assert.Equal("success", Alipay("NotifyRepairMarginByAlipay", margin, "7", "TRADE_CLOSED"));
+                Assert.Equal("success", Alipay("NotifySaleOrderPaidByAlipay", sale.ToString(), "88", "TRADE_CLOSED"));
+            }
+            finally
+            {
+                InHost("verify=false");
             }
 
             using (var db = WebHost.Db())
@@ -357,13 +385,13 @@ namespace CommunityBackend.Tests
         }
 
         /// <summary>
-        /// An Alipay notification of the trade number and price; the reply's text.
+        /// An Alipay notification of the trade number, price and trade status; the reply's text.
         /// </summary>
-        static string Alipay(string action, string tradeNo, string price)
+        static string Alipay(string action, string tradeNo, string price, string status = "TRADE_SUCCESS")
         {
             return Reply(WebHost.Send("POST", "api/Pay/" + action, new NameValueCollection
             {
-                { "out_trade_no", tradeNo }, { "trade_no", "2016" }, { "trade_status", "TRADE_SUCCESS" }, { "price", price }, { "notify_id", "n1" }, { "sign", "s1" }
+                { "out_trade_no", tradeNo }, { "trade_no", "2016" }, { "trade_status", status }, { "price", price }, { "notify_id", "n1" }, { "sign", "s1" }
             }, null));
         }
 

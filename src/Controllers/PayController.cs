@@ -14,6 +14,12 @@ namespace CommunityBackend.Controllers
     public class PayController : ApiController
     {
         /// <summary>
+        /// PayConfig and RequestHandler's TimeStamp and NonceStr are shared by all requests: a request
+        /// switches, signs and answers with them while it holds this lock.
+        /// </summary>
+        private static readonly object PayConfigLock = new object();
+
+        /// <summary>
         ///支付信息，通过销售单ID
         /// </summary>
         [HttpGet]
@@ -64,7 +70,7 @@ namespace CommunityBackend.Controllers
                     using (var cContext = new CommunityEntities())
                     {
                         var Payment = cContext.GetPaymentBySaleOrderID(int.Parse(out_trade_no));
-                        if (Payment == null)
+                        if (Payment == null && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
                         {
                             var saleOrder = cContext.GetSaleOrder(int.Parse(out_trade_no));
                             Payment = Payment.CreatePayment(saleOrder, PayMethod.Alipay);
@@ -106,6 +112,7 @@ namespace CommunityBackend.Controllers
             RequestHandler packageReqHandler = new RequestHandler(context);
             try
             {
+                lock (PayConfigLock)
                 using (var cContext = new CommunityEntities())
                 {
                     var so = cContext.GetSaleOrder(SaleOrderID);
@@ -166,8 +173,11 @@ namespace CommunityBackend.Controllers
         {
             System.Web.HttpContextBase context = (System.Web.HttpContextBase)Request.Properties["MS_HttpContext"];
             ResponseHandler resHandler = new ResponseHandler(context);
-            PayConfig.ChangeToUserConfig();
-            resHandler.setKey(PayConfig.AppKey);
+            lock (PayConfigLock)
+            {
+                PayConfig.ChangeToUserConfig();
+                resHandler.setKey(PayConfig.AppKey);
+            }
             try
             {
                 string sign;
@@ -250,6 +260,7 @@ namespace CommunityBackend.Controllers
             RequestHandler packageReqHandler = new RequestHandler(context);
             try
             {
+                lock (PayConfigLock)
                 using (CommunityEntities cContext = new CommunityEntities())
                 {
                     var user = cContext.GetUser(phonenum);
@@ -312,6 +323,7 @@ namespace CommunityBackend.Controllers
             RequestHandler packageReqHandler = new RequestHandler(context);
             try
             {
+                lock (PayConfigLock)
                 using (CommunityEntities cContext = new CommunityEntities())
                 {
                     var craftman = cContext.GetCraftman(phonenum);
@@ -377,6 +389,7 @@ namespace CommunityBackend.Controllers
             RequestHandler packageReqHandler = new RequestHandler(context);
             try
             {
+                lock (PayConfigLock)
                 using (var cContext = new CommunityEntities())
                 {
                     var ro = cContext.GetRepairOrder(RepairOrderID);
@@ -440,8 +453,11 @@ namespace CommunityBackend.Controllers
         {
             System.Web.HttpContextBase context = (System.Web.HttpContextBase)Request.Properties["MS_HttpContext"];//获取传统context
             ResponseHandler resHandler = new ResponseHandler(context);
-            PayConfig.ChangeToUserConfig();
-            resHandler.setKey(PayConfig.AppKey);
+            lock (PayConfigLock)
+            {
+                PayConfig.ChangeToUserConfig();
+                resHandler.setKey(PayConfig.AppKey);
+            }
             try
             {
                 string sign;
@@ -548,7 +564,7 @@ namespace CommunityBackend.Controllers
                         {
                             throw new Exception("支付记录缺失:" + out_trade_no);
                         }
-                        else if (!Payment.Finished)
+                        else if (!Payment.Finished && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
                         {
                             Payment.method = PayMethod.Alipay;
                             Payment.Finished = true;
@@ -711,7 +727,7 @@ namespace CommunityBackend.Controllers
                         {
                             throw new Exception("支付记录缺失:" + out_trade_no);
                         }
-                        else if (!Payment.Finished)
+                        else if (!Payment.Finished && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
                         {
                             var u = cContext.Users.Find(Payment.UserID);
                             u.MoneyBalance += decimal.Parse(total_fee);
@@ -849,7 +865,7 @@ namespace CommunityBackend.Controllers
                         {
                             throw new Exception("支付记录缺失:" + out_trade_no);
                         }
-                        else if (!Payment.Finished)
+                        else if (!Payment.Finished && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
                         {
                             var u = cContext.Craftmen.Find(Payment.CraftmanID);
                             u.Recharge(decimal.Parse(total_fee));
@@ -883,8 +899,11 @@ namespace CommunityBackend.Controllers
         {
             System.Web.HttpContextBase context = (System.Web.HttpContextBase)Request.Properties["MS_HttpContext"];
             ResponseHandler resHandler = new ResponseHandler(context);
-            PayConfig.ChangeToUserConfig();
-            resHandler.setKey(PayConfig.AppKey);
+            lock (PayConfigLock)
+            {
+                PayConfig.ChangeToUserConfig();
+                resHandler.setKey(PayConfig.AppKey);
+            }
             try
             {
                 string sign;
@@ -961,8 +980,11 @@ namespace CommunityBackend.Controllers
         {
             System.Web.HttpContextBase context = (System.Web.HttpContextBase)Request.Properties["MS_HttpContext"];
             ResponseHandler resHandler = new ResponseHandler(context);
-            PayConfig.ChangeToCraftmanConfig();
-            resHandler.setKey(PayConfig.AppKey);
+            lock (PayConfigLock)
+            {
+                PayConfig.ChangeToCraftmanConfig();
+                resHandler.setKey(PayConfig.AppKey);
+            }
             try
             {
                 string sign;
