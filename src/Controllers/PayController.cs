@@ -20,6 +20,14 @@ namespace CommunityBackend.Controllers
         private static readonly object PayConfigLock = new object();
 
         /// <summary>
+        /// Alipay's trade statuses of a paid trade; any other status credits nothing.
+        /// </summary>
+        private static bool IsPaid(string trade_status)
+        {
+            return trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED";
+        }
+
+        /// <summary>
         ///支付信息，通过销售单ID
         /// </summary>
         [HttpGet]
@@ -70,7 +78,7 @@ namespace CommunityBackend.Controllers
                     using (var cContext = new CommunityEntities())
                     {
                         var Payment = cContext.GetPaymentBySaleOrderID(int.Parse(out_trade_no));
-                        if (Payment == null && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
+                        if (Payment == null && IsPaid(trade_status))
                         {
                             var saleOrder = cContext.GetSaleOrder(int.Parse(out_trade_no));
                             Payment = Payment.CreatePayment(saleOrder, PayMethod.Alipay);
@@ -564,7 +572,7 @@ namespace CommunityBackend.Controllers
                         {
                             throw new Exception("支付记录缺失:" + out_trade_no);
                         }
-                        else if (!Payment.Finished && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
+                        else if (!Payment.Finished && IsPaid(trade_status))
                         {
                             Payment.method = PayMethod.Alipay;
                             Payment.Finished = true;
@@ -727,7 +735,7 @@ namespace CommunityBackend.Controllers
                         {
                             throw new Exception("支付记录缺失:" + out_trade_no);
                         }
-                        else if (!Payment.Finished && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
+                        else if (!Payment.Finished && IsPaid(trade_status))
                         {
                             var u = cContext.Users.Find(Payment.UserID);
                             u.MoneyBalance += decimal.Parse(total_fee);
@@ -865,7 +873,7 @@ namespace CommunityBackend.Controllers
                         {
                             throw new Exception("支付记录缺失:" + out_trade_no);
                         }
-                        else if (!Payment.Finished && (trade_status == "TRADE_SUCCESS" || trade_status == "TRADE_FINISHED"))
+                        else if (!Payment.Finished && IsPaid(trade_status))
                         {
                             var u = cContext.Craftmen.Find(Payment.CraftmanID);
                             u.Recharge(decimal.Parse(total_fee));
