@@ -146,8 +146,7 @@ namespace CommunityBackend.Controllers
             }
             db.Advarts.Remove(advart);
             db.SaveChanges();
-            // The file is removed only after the row is gone; Find returning null for an unknown
-            // id makes Remove throw.
+            // The file is removed only after the row is gone.
             ADBannerTool.Delete(advart);
             return RedirectToAction("Index");
         }
