@@ -70,7 +70,7 @@ namespace CommunityBackend.Controllers
             }
             catch (Exception ex)
             {
-                ModelState.AddModelError("SystemMsgCustomError", ex.Message);
+                ModelState.AddModelError(SystemMsgViewModal.CustomErrorKey, ex.Message);
             }
 
             return View(smvm);
@@ -116,7 +116,7 @@ namespace CommunityBackend.Controllers
             }
             catch (Exception ex)
             {
-                ModelState.AddModelError("SystemMsgCustomError", ex.Message);
+                ModelState.AddModelError(SystemMsgViewModal.CustomErrorKey, ex.Message);
             }
 
             return View(smvm);
