@@ -257,8 +257,7 @@ namespace CommunityBackend.Areas.merchant.Controllers
         /// </summary>
         private Merchant GetCurrentMerchant()
         {
-            var query = db.Merchants.Where(m => m.phonenumber == Merphone).FirstOrDefault();
-            return query;
+            return db.Merchants.Where(m => m.phonenumber == Merphone).FirstOrDefault();
         }
 
         private string Merphone
