@@ -23,15 +23,15 @@ namespace CommunityBackend.Controllers
         [HttpPost]
         public object Post(string phonenum)
         {
-            var im = ((HttpContextBase)Request.Properties["MS_HttpContext"]).Request;
+            var request = ((HttpContextBase)Request.Properties["MS_HttpContext"]).Request;
             try
             {
                 CraftBBSPost post = new CraftBBSPost();
-                post.Title = im.Form["Title"];
-                post.Content = im.Form["Content"];
-                post.ForumID = int.Parse(im.Form["ForumID"]);
-                if (im.Form["IsAnonymous"] != null)
-                    post.IsAnonymous = bool.Parse(im.Form["IsAnonymous"]);
+                post.Title = request.Form["Title"];
+                post.Content = request.Form["Content"];
+                post.ForumID = int.Parse(request.Form["ForumID"]);
+                if (request.Form["IsAnonymous"] != null)
+                    post.IsAnonymous = bool.Parse(request.Form["IsAnonymous"]);
                 //formdata 上传
                 using (CommunityEntities entities = new CommunityEntities())
                 {
@@ -39,7 +39,7 @@ namespace CommunityBackend.Controllers
                     post.CraftmanID = craftman.CraftmanID;
                     entities.CraftBBSPosts.Add(post);
                     entities.SaveChanges();
-                    CraftBBSPostImageTool.SaveAs(im.Files, post);
+                    CraftBBSPostImageTool.SaveAs(request.Files, post);
                     entities.SaveChanges();
                 }
                 return ReturnMsg.OKMsg;
@@ -62,15 +62,15 @@ namespace CommunityBackend.Controllers
         [HttpPost]
         public object Reply(string phonenum, int PostID)
         {
-            var im = ((HttpContextBase)Request.Properties["MS_HttpContext"]).Request;
+            var request = ((HttpContextBase)Request.Properties["MS_HttpContext"]).Request;
             try
             {
                 CraftBBSPost post = new CraftBBSPost();
-                post.Title = im.Form["Title"];
-                post.Content = im.Form["Content"];
+                post.Title = request.Form["Title"];
+                post.Content = request.Form["Content"];
                 post.ParentID = PostID;
-                if (im.Form["IsAnonymous"] != null)
-                    post.IsAnonymous = bool.Parse(im.Form["IsAnonymous"]);
+                if (request.Form["IsAnonymous"] != null)
+                    post.IsAnonymous = bool.Parse(request.Form["IsAnonymous"]);
                 using (CommunityEntities entities = new CommunityEntities())
                 {
                     var parentpost = entities.GetCraftBBSPost(PostID);
