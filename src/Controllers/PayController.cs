@@ -137,7 +137,7 @@ namespace CommunityBackend.Controllers
                     packageReqHandler.setParameter("body", so.ToString()); //商品描述
                     packageReqHandler.setParameter("out_trade_no", "SaleOrderNO-" + so.SaleOrderID.ToString());//商户订单号
                     // 微信支付单位为分，所以呢，金额乘以100
-                    packageReqHandler.setParameter("total_fee", System.Convert.ToInt32(((decimal)so.Sum * (decimal)100)).ToString());  //商品费用
+                    packageReqHandler.setParameter("total_fee", System.Convert.ToInt32(so.Sum * (decimal)100).ToString());  //商品费用
                     packageReqHandler.setParameter("attach", "SaleOrderPay");//附加数据
                     string sign = packageReqHandler.CreateMd5Sign("key", PayConfig.AppKey);
                     packageReqHandler.setParameter("sign", sign);	//签名
@@ -287,7 +287,7 @@ namespace CommunityBackend.Controllers
                     packageReqHandler.setParameter("body", Payment.Brief);
                     //商户订单号
                     packageReqHandler.setParameter("out_trade_no", "UR_PaymentID-" + Payment.PaymentID.ToString());
-                    packageReqHandler.setParameter("total_fee", System.Convert.ToInt32(((decimal)Payment.Sum * (decimal)100)).ToString());  //商品费用
+                    packageReqHandler.setParameter("total_fee", System.Convert.ToInt32(Payment.Sum * (decimal)100).ToString());  //商品费用
                     packageReqHandler.setParameter("attach", "UserCharge");//附加数据
                     string sign = packageReqHandler.CreateMd5Sign("key", PayConfig.AppKey);
                     packageReqHandler.setParameter("sign", sign);	//签名
@@ -353,7 +353,7 @@ namespace CommunityBackend.Controllers
                     packageReqHandler.setParameter("body", Payment.Brief);
                     //商户订单号
                     packageReqHandler.setParameter("out_trade_no", "CR_PaymentID-" + Payment.PaymentID.ToString());
-                    packageReqHandler.setParameter("total_fee", System.Convert.ToInt32(((decimal)Payment.Sum * (decimal)100)).ToString());  //商品费用
+                    packageReqHandler.setParameter("total_fee", System.Convert.ToInt32(Payment.Sum * (decimal)100).ToString());  //商品费用
                     packageReqHandler.setParameter("attach", "CraftmanCharge");//附加数据
                     string sign = packageReqHandler.CreateMd5Sign("key", PayConfig.AppKey);
                     packageReqHandler.setParameter("sign", sign);	//签名
@@ -417,7 +417,7 @@ namespace CommunityBackend.Controllers
                     packageReqHandler.setParameter("body", Payment.Brief);
                     //商户订单号
                     packageReqHandler.setParameter("out_trade_no", "RO_PaymentID-" + PaymentID.ToString());
-                    packageReqHandler.setParameter("total_fee", System.Convert.ToInt32(((decimal)ro.Sum * (decimal)100)).ToString());  //商品费用
+                    packageReqHandler.setParameter("total_fee", System.Convert.ToInt32(ro.Sum * (decimal)100).ToString());  //商品费用
                     packageReqHandler.setParameter("attach", "RepairOrderMargin");//附加数据
                     string sign = packageReqHandler.CreateMd5Sign("key", PayConfig.AppKey);
                     packageReqHandler.setParameter("sign", sign);	//签名
