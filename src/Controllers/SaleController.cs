@@ -205,7 +205,7 @@ namespace CommunityBackend.Controllers
                     };
                 }
 
-                Dictionary<int, SaleOrder> WareIDsDicts = new Dictionary<int, SaleOrder>();
+                Dictionary<int, SaleOrder> SaleOrdersByMerchant = new Dictionary<int, SaleOrder>();
 
                 using (CommunityEntities db = new CommunityEntities())
                 {
@@ -215,7 +215,7 @@ namespace CommunityBackend.Controllers
                     {
                         Ware w = db.Wares.Find(int.Parse(WareIDs[i]));
                         SaleOrder so;
-                        if (!WareIDsDicts.TryGetValue(w.MerchantID, out so))
+                        if (!SaleOrdersByMerchant.TryGetValue(w.MerchantID, out so))
                         {
                             so = new SaleOrder();
                             so.ReceiverPhone = request.Form["ReceiverPhone"];
@@ -225,7 +225,7 @@ namespace CommunityBackend.Controllers
                             so.SaleOrderDetails = new List<SaleOrderDetail>();
                             so.UserID = user.UserID;
                             so.MerchantID = w.MerchantID;
-                            WareIDsDicts.Add(w.MerchantID, so);
+                            SaleOrdersByMerchant.Add(w.MerchantID, so);
 
                             db.SaleOrders.Add(so);
                         }
@@ -258,7 +258,7 @@ namespace CommunityBackend.Controllers
                 {
                     Status = 1,
                     Info = "销售单保存成功.",
-                    Data = WareIDsDicts.ToList()
+                    Data = SaleOrdersByMerchant.ToList()
                 };
             }
             catch (Exception e)
