@@ -45,9 +45,9 @@ namespace CommunityBackend.Controllers
             {
                 return new { Code = ex.Code, Msg = ex.Message };
             }
-            catch (Exception ex2)
+            catch (Exception ex)
             {
-                return new ReturnMsg(ex2);
+                return new ReturnMsg(ex);
             }
             return ReturnMsg.OKMsg;
         }
