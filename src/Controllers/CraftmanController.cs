@@ -324,7 +324,7 @@ namespace CommunityBackend.Controllers
         {
             try
             {
-                var rlist=RepairFair.Instance().TakeNearOrders(phonenum, lon, lat).Select(r => r);
+                var rlist=RepairFair.Instance().TakeNearOrders(phonenum, lon, lat);
                 int totalCnt = rlist.Count();
                 var rpagelist = rlist.OrderByDescending(r => r.PostTime).Skip(pageSize * (pageIndex - 1)).Take(pageSize);
                 return new

@@ -314,7 +314,7 @@ namespace CommunityBackend.Controllers
         {
             try
             {
-                IEnumerable<Preorder> ret = ServiceFair.Instance().GetWaitedPreorders(phonenum).Select(po => po);
+                IEnumerable<Preorder> ret = ServiceFair.Instance().GetWaitedPreorders(phonenum);
                 int totalCount = ret.Count();
                 var presult = ret.OrderByDescending(po => po.PostTime).Skip(pageSize * (pageIndex - 1)).Take(pageSize);
                 return new
