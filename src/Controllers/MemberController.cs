@@ -79,7 +79,7 @@ namespace CommunityBackend.Controllers
                     int userID = db.GetUser(phonenum).UserID;
                     var memberCardIDs = (from m in db.Members where m.UserID == userID select m.MemberCardID).ToList();
 
-                    var vouchers =
+                    var cards =
                         (from m in db.MemberCards
                          where m.Eable == true && !memberCardIDs.Contains(m.MemberCardID)
                          join s in db.Merchants
@@ -108,7 +108,7 @@ namespace CommunityBackend.Controllers
                     {
                         code = 1,
                         data = "成功",
-                        cards = vouchers.ToList()
+                        cards = cards.ToList()
                     };
                 }
             }
