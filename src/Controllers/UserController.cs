@@ -541,8 +541,7 @@ namespace CommunityBackend.Controllers
             {
                 using (CommunityEntities Content = new CommunityEntities())
                 {
-                    var temp = Content.PointRules;
-                    return new { Code = 1, Message = "", Rules = temp.ToList() };
+                    return new { Code = 1, Message = "", Rules = Content.PointRules.ToList() };
                 }
             }
             catch (QuameRioException gg)
