@@ -77,7 +77,7 @@ namespace CommunityBackend.Controllers
                 // runs; the second SaveChanges stores whatever the tool set on the card.
                 if (Request.Files.Count == 1)
                 {
-                    ＭemberCardImageTool.SaveAs(Request.Files[0], memberCard);
+                    MemberCardImageTool.SaveAs(Request.Files[0], memberCard);
                     db.SaveChanges();
                 }
 
@@ -118,7 +118,7 @@ namespace CommunityBackend.Controllers
                 db.Entry(memberCard).State = EntityState.Modified;
                 if (Request.Files.Count == 1)
                 {
-                    ＭemberCardImageTool.SaveAs(Request.Files[0], memberCard);
+                    MemberCardImageTool.SaveAs(Request.Files[0], memberCard);
                     db.SaveChanges();
                 }
                 db.SaveChanges();

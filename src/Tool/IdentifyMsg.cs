@@ -319,14 +319,14 @@ namespace CommunityBackend.Tool
         }
     }
 
-    public class ＭemberCardImageTool
+    public class MemberCardImageTool
     {
-        static String ＭemberCardPath;
-        static String ＭemberCardFolder;
-        static ＭemberCardImageTool()
+        static String MemberCardPath;
+        static String MemberCardFolder;
+        static MemberCardImageTool()
         {
-            ＭemberCardFolder = "/Content/MemberCard";
-            ＭemberCardPath = HostingEnvironment.MapPath(ＭemberCardFolder);
+            MemberCardFolder = "/Content/MemberCard";
+            MemberCardPath = HostingEnvironment.MapPath(MemberCardFolder);
         }
 
         public static void Delete(Models.MemberCard mc)
@@ -338,9 +338,9 @@ namespace CommunityBackend.Tool
 
         public static void SaveAs(System.Web.HttpPostedFileBase file, Models.MemberCard mc)
         {
-            if (!System.IO.Directory.Exists(ＭemberCardPath))
+            if (!System.IO.Directory.Exists(MemberCardPath))
             {
-                System.IO.Directory.CreateDirectory(ＭemberCardPath);
+                System.IO.Directory.CreateDirectory(MemberCardPath);
             }
             String fullFileName = GetPath(mc);
             if (System.IO.File.Exists(fullFileName))
@@ -353,12 +353,12 @@ namespace CommunityBackend.Tool
 
         public static String GetPath(Models.MemberCard mc)
         {
-            return ＭemberCardPath + "/" + mc.MemberCardID.ToString() + ".jpg";
+            return MemberCardPath + "/" + mc.MemberCardID.ToString() + ".jpg";
         }
 
         public static String GetURL(Models.MemberCard mc)
         {
-            return ＭemberCardFolder + "/" + mc.MemberCardID.ToString() + ".jpg";
+            return MemberCardFolder + "/" + mc.MemberCardID.ToString() + ".jpg";
 
         }
 
