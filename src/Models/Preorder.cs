@@ -129,8 +129,7 @@ namespace CommunityBackend.Models
         {
             get
             {
-                // The cast is redundant because Status is already PreorderStatus.
-                return ((PreorderStatus)Status).GetDisplayName();
+                return Status.GetDisplayName();
             }
         }
 
