@@ -90,38 +90,38 @@ namespace CommunityBackend.Models
             {
                 selectListItems.Add(NewItem);
             }
-            string countryNameProperty = "";
-            string countryCodeProperty = "";
+            string textProperty = "";
+            string valueProperty = "";
             // Boxing to Object wraps a value-type member such as an int ID in a Convert node, so
             // the member sits in the UnaryExpression operand.
             if (Text.Body is MemberExpression)
             {
-                countryNameProperty = ((MemberExpression)Text.Body).Member.Name;
+                textProperty = ((MemberExpression)Text.Body).Member.Name;
             }
             else if (Text.Body is UnaryExpression)
             {
-                countryNameProperty = ((Text.Body as UnaryExpression).Operand as MemberExpression).Member.Name;
+                textProperty = ((Text.Body as UnaryExpression).Operand as MemberExpression).Member.Name;
             }
             if (Value.Body is MemberExpression)
             {
-                countryCodeProperty = ((MemberExpression)Value.Body).Member.Name;
+                valueProperty = ((MemberExpression)Value.Body).Member.Name;
             }
             else if (Value.Body is UnaryExpression)
             {
-                countryCodeProperty = ((Value.Body as UnaryExpression).Operand as MemberExpression).Member.Name;
+                valueProperty = ((Value.Body as UnaryExpression).Operand as MemberExpression).Member.Name;
             }
 
             // The new() constraint exists only so this line can get the runtime type.
             Type type = new T().GetType();
-            PropertyInfo pName = type.GetProperty(countryNameProperty);
-            PropertyInfo pCode = type.GetProperty(countryCodeProperty);
+            PropertyInfo pText = type.GetProperty(textProperty);
+            PropertyInfo pValue = type.GetProperty(valueProperty);
             foreach (var item in data)
             {
                 // A null property value throws here on ToString.
                 var selectListItem = new SelectListItem()
                 {
-                    Text = pName.GetValue(item).ToString(),
-                    Value = pCode.GetValue(item).ToString()
+                    Text = pText.GetValue(item).ToString(),
+                    Value = pValue.GetValue(item).ToString()
                 };
                 if (!string.IsNullOrWhiteSpace(selectValue) && selectValue == selectListItem.Value)
                 {
