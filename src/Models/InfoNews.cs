@@ -85,10 +85,10 @@ namespace CommunityBackend.Models
         {
             // Looks up the post by its key and takes the first match. Zero matches yields null,
             // which is handled next.
-            InfoNews infoews = content.InfoNewses.Where(i => i.InfoNewsID == InfoNewID).FirstOrDefault();
+            InfoNews infoNews = content.InfoNewses.Where(i => i.InfoNewsID == InfoNewID).FirstOrDefault();
             // A missing post is reported by throwing, not by returning null, so callers never
             // receive null from this method.
-            if (infoews == null)
+            if (infoNews == null)
             {
                 throw new System.Exception("信息不存在!");
             }
@@ -98,11 +98,11 @@ namespace CommunityBackend.Models
             if (isDetach)
             {
                 //从context分离对象，后继获取将重新查询数据库。
-                content.Detach(infoews);
+                content.Detach(infoNews);
             }
 
             // The returned entity is tracked or detached according to isDetach.
-            return infoews;
+            return infoNews;
         }
     }
 }
