@@ -60,14 +60,12 @@ namespace CommunityBackend.Models
             {
                 rng.GetBytes(bytes);
             }
-            UmenChatAccMap map = new UmenChatAccMap()
+            return new UmenChatAccMap()
             {
                 UserID = u.UserID,
                 ChatAccount = "QuameRio-" + u.UserID.ToString(),
                 ChatPassword = BitConverter.ToString(bytes).Replace("-", "")
             };
-
-            return map;
         }
 
     }
